@@ -1,0 +1,879 @@
+using FileBrowser.cs;
+using Newtonsoft.Json;
+using Ninja.WebSockets;
+using JALVERAFileAccess.Core;
+using ElneNo.Core;
+using BranoVo.Core;
+using BranoVo.Properties;
+using Shell32;
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Management;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Windows;
+using System.Windows.Forms;
+
+namespace BranoVo
+{
+	public class HostMainClass : IDisposable
+	{
+		public enum FTConnectionType
+		{
+			Tcp,
+			Lan,
+			Udp
+		}
+
+		private Socket LanSocket;
+
+		private Thread ReceveLanThread;
+
+		public bool IsLanConnSuccess;
+
+		private RPCUDPSocket udpsocket;
+
+		private Thread ConnectUDPThread;
+
+		private Thread ReceiveUdpThread;
+
+		private JALVERANinjaWebSocketClient webSockClient;
+
+		private Thread ReceiveThread;
+
+		private Thread SecondConnThread;
+
+		public bool IsWSConnSuccess;
+
+		private int index;
+
+		private FileTransferHostUI MInstance;
+
+		private bool disposedValue;
+
+		public void InitializeMultipleLanConnection(int FreePort)
+		{
+			CloseLanSocketIfRunning();
+			if (MInstance.lanConnectionType == LanConnectionType.client)
+			{
+				int num = 0;
+				if (FreePort > 0)
+				{
+					num = FreePort;
+				}
+				else if (App.connType == 1)
+				{
+					num = App.port + 22 + index;
+				}
+				else if (App.connType == 3)
+				{
+					num = App.port + 10 + index;
+				}
+				InitializeClientSocketForLanSocket(App.IP, num);
+			}
+			else if (MInstance.lanConnectionType == LanConnectionType.dynamicclient)
+			{
+				InitializeClientSocketForLanSocket(MInstance.DynamicServerViewerIPAdd, FreePort);
+			}
+			else if (MInstance.lanConnectionType == LanConnectionType.dynamicserver)
+			{
+				InitializeServerSocketForLan(FreePort);
+			}
+		}
+
+		public void InitializeClientSocketForLanSocket(string IP, int port)
+		{
+			IsLanConnSuccess = false;
+			Thread thread = new Thread(delegate()
+			{
+				LanConnectionToViewer(IP, port);
+			});
+			thread.SetApartmentState(ApartmentState.STA);
+			thread.Start();
+			WaitForLanConnection();
+			if (IsLanConnSuccess)
+			{
+				UpdateElementsPostLanConnection();
+				return;
+			}
+			FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> Lan Connection Failed.");
+			if (thread != null && thread.IsAlive)
+			{
+				thread.Abort();
+			}
+		}
+
+		public void InitializeServerSocketForLan(int Port)
+		{
+			IsLanConnSuccess = false;
+			Thread thread = new Thread(delegate()
+			{
+				AcceptLanConnectionFromViewer(Port);
+			});
+			thread.SetApartmentState(ApartmentState.STA);
+			thread.Start();
+			WaitForLanConnection();
+			if (IsLanConnSuccess)
+			{
+				UpdateElementsPostLanConnection();
+				return;
+			}
+			FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> Lan Connection Failed.");
+			if (thread != null && thread.IsAlive)
+			{
+				thread.Abort();
+			}
+		}
+
+		private void WaitForLanConnection()
+		{
+			int num = 0;
+			while (!IsLanConnSuccess)
+			{
+				num++;
+				if (num % 10 == 1)
+				{
+					FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> LanFailed");
+				}
+				if (num == 50)
+				{
+					FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> Lan 10 secs Timeout");
+					break;
+				}
+				Thread.Sleep(200);
+			}
+		}
+
+		private void LanConnectionToViewer(string IP, int port)
+		{
+			try
+			{
+				IPEndPoint iPEndPoint = new IPEndPoint(IPAddress.Parse(IP), port);
+				FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> LAN Socket, IP : " + IP + ", Port : " + port);
+				LanSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.IP);
+				if (LanSocket != null)
+				{
+					LanSocket.NoDelay = false;
+					FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> Before Lan Socket Connection");
+					LanSocket.Connect(iPEndPoint);
+					FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> After Lan Socket Connection, Is Lan Connected : " + LanSocket.Connected);
+					IsLanConnSuccess = true;
+				}
+			}
+			catch (Exception ex)
+			{
+				FileBrowser.cs.RPCFTLog.WriteLogFile("E @ LanConnectionToViewer : " + ex.ToString());
+			}
+		}
+
+		private void AcceptLanConnectionFromViewer(int port)
+		{
+			try
+			{
+				Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.IP);
+				FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> Accept Lan Connection From Viewer with port : " + port);
+				if (socket != null)
+				{
+					IPEndPoint localEP = new IPEndPoint(IPAddress.Any, port);
+					socket.Bind(localEP);
+					socket.Listen(10);
+					LanSocket = socket.Accept();
+					LanSocket.NoDelay = false;
+					FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> Lan Connection Status : " + LanSocket.Connected);
+					IsLanConnSuccess = true;
+				}
+			}
+			catch (Exception ex)
+			{
+				FileBrowser.cs.RPCFTLog.WriteLogFile("E @ AcceptLanConnectionFromViewer : " + ex.ToString());
+			}
+		}
+
+		private void UpdateElementsPostLanConnection()
+		{
+			try
+			{
+				if (LanSocket != null && LanSocket.Connected)
+				{
+					FileBrowser.cs.RPCFTLog.WriteLogFile(index + " ->  Lan Socket Connection established");
+					SocketCommunication.GetInstance.SetSocketObject(LanSocket, index);
+					if (ReceveLanThread != null && ReceveLanThread.IsAlive)
+					{
+						ReceveLanThread.Abort();
+					}
+					ReceiveThread = null;
+					Thread.Sleep(10);
+					ReceveLanThread = new Thread(delegate()
+					{
+						ReceiveDataFromViewer(FTConnectionType.Lan);
+					});
+					ReceveLanThread.SetApartmentState(ApartmentState.STA);
+					ReceveLanThread.Start();
+				}
+			}
+			catch (Exception ex)
+			{
+				FileBrowser.cs.RPCFTLog.WriteLogFile("E @ UpdateElementsPostLanConnection : " + ex.ToString());
+			}
+		}
+
+		private void CloseLanSocketIfRunning()
+		{
+			try
+			{
+				if (LanSocket != null)
+				{
+					LanSocket.Shutdown(SocketShutdown.Both);
+					LanSocket.Close();
+				}
+			}
+			catch (Exception)
+			{
+			}
+			LanSocket = null;
+		}
+
+		public void InitializeUDPSocket(string sremotepairinfo)
+		{
+			try
+			{
+				if (udpsocket != null)
+				{
+					udpsocket.Dispose();
+				}
+			}
+			catch (Exception)
+			{
+			}
+			try
+			{
+				udpsocket = new RPCUDPSocket(index);
+				udpsocket.remotepairinfo = sremotepairinfo;
+			}
+			catch (Exception ex)
+			{
+				FileBrowser.cs.RPCFTLog.WriteLogFile("E @ InitializeUDPSocket : " + ex.ToString());
+			}
+		}
+
+		public string GetLocalPairInfo(bool bhost)
+		{
+			return udpsocket.GetUDPPairInfo(bhost);
+		}
+
+		public void LaunchUDPConnection()
+		{
+			try
+			{
+				if (ConnectUDPThread != null && ConnectUDPThread.IsAlive)
+				{
+					ConnectUDPThread.Abort();
+				}
+				ConnectUDPThread = new Thread(delegate()
+				{
+					WaitForUdpConnection();
+				});
+				ConnectUDPThread.SetApartmentState(ApartmentState.STA);
+				ConnectUDPThread.Start();
+			}
+			catch (Exception ex)
+			{
+				FileBrowser.cs.RPCFTLog.WriteLogFile("E @ LaunchUDPConnection : " + ex.ToString());
+			}
+		}
+
+		private void WaitForUdpConnection()
+		{
+			try
+			{
+				Thread.Sleep(1000);
+				udpsocket.ConnectToViewerUDP();
+				int num = 0;
+				while (!udpsocket.IsConnected)
+				{
+					if (udpsocket.IsConnectionFailed)
+					{
+						FileBrowser.cs.RPCFTLog.WriteLogFile("Udp Connect Failed, con : " + index);
+						break;
+					}
+					Thread.Sleep(100);
+					num++;
+					if (num == 650)
+					{
+						FileBrowser.cs.RPCFTLog.WriteLogFile("Udp Connect TimeOut, con : " + index);
+						break;
+					}
+				}
+				if (udpsocket.IsConnected)
+				{
+					FileBrowser.cs.RPCFTLog.WriteLogFile("UDP Connection Success : " + index);
+					App.IsUdpConnectionDic[index] = true;
+					SocketCommunication.GetInstance.SetSocketObject(udpsocket, index);
+					if (ReceiveUdpThread != null && ReceiveUdpThread.IsAlive)
+					{
+						ReceiveUdpThread.Abort();
+					}
+					ReceiveThread = null;
+					Thread.Sleep(10);
+					ReceiveUdpThread = new Thread(delegate()
+					{
+						ReceiveDataFromViewer(FTConnectionType.Udp);
+					});
+					ReceiveUdpThread.SetApartmentState(ApartmentState.STA);
+					if (ReceiveUdpThread != null)
+					{
+						ReceiveUdpThread.Start();
+					}
+				}
+				else
+				{
+					FileBrowser.cs.RPCFTLog.WriteLogFile("UDP Connection Failed");
+				}
+			}
+			catch (Exception ex)
+			{
+				FileBrowser.cs.RPCFTLog.WriteLogFile("E @ WaitForUdpConnection : " + ex.ToString());
+			}
+		}
+
+		public void StopUdpConnection()
+		{
+			try
+			{
+				udpsocket.CloseConnection();
+			}
+			catch (Exception ex)
+			{
+				FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> E @ StopUdpConnection : " + ex.ToString());
+			}
+		}
+
+		private void InitializeClientSocketForWebSocket(bool SuiteLaunch, string vproxy)
+		{
+			try
+			{
+				FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> Starting WebSocket Connection.");
+				IsWSConnSuccess = false;
+				string text = string.Empty;
+				bool isheldesk = false;
+				if (App.Productname == "Helpdesk")
+				{
+					isheldesk = true;
+				}
+				text = GetHostWebsocketUrl(isheldesk, App.proxyTopic, index, vproxy);
+				string loggedUrl = text;
+				int tokenPos = text.IndexOf("&token=", StringComparison.Ordinal);
+				if (tokenPos >= 0)
+				{
+					loggedUrl = text.Substring(0, tokenPos) + "&token=***";
+				}
+				FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> wss url :[" + loggedUrl + "]");
+				string userName = string.Empty;
+				string password = string.Empty;
+				string host = string.Empty;
+				MInstance.GetProxyCredentials(out userName, out password, out host);
+				try
+				{
+					if (webSockClient != null)
+					{
+						webSockClient.CloseConnection();
+						webSockClient = null;
+					}
+				}
+				catch (Exception)
+				{
+				}
+				if (webSockClient == null)
+				{
+					webSockClient = new JALVERANinjaWebSocketClient(text, host, userName, password, index);
+				}
+				else if (!webSockClient.isConnected)
+				{
+					webSockClient = new JALVERANinjaWebSocketClient(text, host, userName, password, index);
+				}
+				FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> Waiting for WebSocket Connection.");
+				int num = 0;
+				while (!webSockClient.isConnected)
+				{
+					num++;
+					if (num % 10 == 1)
+					{
+						FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> WSFailed");
+					}
+					if (num == 100)
+					{
+						FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> WebSock 20 secs Timeout");
+						break;
+					}
+					Thread.Sleep(200);
+				}
+				if (webSockClient.isConnected)
+				{
+					IsWSConnSuccess = true;
+					FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> WebSocket Connection Success.");
+					SocketCommunication.GetInstance.SetSocketObject(webSockClient, index);
+					webSockClient.onDisconnected += webSockClient_onDisconnected;
+					return;
+				}
+				FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> WebSocket Connection Failed After 10 secs Wait");
+				try
+				{
+					if (webSockClient != null)
+					{
+						webSockClient.CloseConnection();
+					}
+				}
+				catch (Exception)
+				{
+				}
+			}
+			catch (Exception ex2)
+			{
+				FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> E @ initializeClientSocketForWebSocket : " + ex2.ToString());
+			}
+		}
+
+		private string GetHostWebsocketUrl(bool isheldesk, string susername, int conindex, string vproxy)
+		{
+			string text = string.Empty;
+			string empty = string.Empty;
+			string value2 = string.Empty;
+			if (isheldesk)
+			{
+				text = "&helpdesk=yes";
+			}
+			string value3 = "username=" + susername;
+			if (App.bIsFileAccess)
+			{
+				empty = "_ftfa";
+			}
+			else if (MInstance.VersionCheckForMultipleFTConnectionIDChange())
+			{
+				empty = "_mft";
+			}
+			else
+			{
+				empty = "_ft";
+			}
+			empty += conindex;
+			value2 = "&ping=yes";
+			string value4 = "&action=start_host_machine";
+			string value5 = "&machine_id=" + Uri.EscapeDataString(App.connFromMacIdOrHostdesc);
+			string value6 = "&auth=true";
+			string value7 = "&token=" + App.token;
+			return $"wss://" + vproxy + "/proxy/connect?" + value3 + value4 + value5 + empty + value2 + value6 + text + value7;
+		}
+
+		private void webSockClient_onDisconnected(object sender, EventArgs e)
+		{
+			webSockClient.onDisconnected -= webSockClient_onDisconnected;
+			if (webSockClient != null)
+			{
+				FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> WebSock Disconnected on viewer end");
+				try
+				{
+					bool value = MInstance.PingHost(App.bestProxy);
+					FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> Ping to Proxy : " + App.bestProxy + " is " + value);
+				}
+				catch (Exception)
+				{
+				}
+				try
+				{
+					webSockClient.CloseConnection();
+					App.DeleteZipFileIfExists(index);
+				}
+				catch (Exception ex)
+				{
+					FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> webSockClient_onDisconnected : Exception :" + ex?.ToString());
+				}
+			}
+		}
+
+		private void ReceiveDataForSecondConn()
+		{
+			try
+			{
+				while (true)
+				{
+					if (App.connType != 2 && App.connType != 4 && App.connType != 6)
+					{
+						continue;
+					}
+					if (webSockClient == null)
+					{
+						continue;
+					}
+					if (webSockClient.isConnected)
+					{
+						FileBrowser.cs.RPCFTLog.WriteLogFile(index + "-> Websock : Ready to receive data in Second Connection.");
+						string text = string.Empty;
+						text = webSockClient.RecieveDataAsString(0);
+						FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> string data : " + text);
+						if (text == 45.ToString())
+						{
+							FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> Stop H2V file transfer received.");
+							App.stopFTDic[index] = true;
+							if (MInstance.VersionCheckForDualEngineSupport())
+							{
+								App.stopFTDic[index + 1] = true;
+							}
+							Thread.Sleep(100);
+							MInstance.DeleteLastTempFile(index);
+							if (MInstance.VersionCheckForDualEngineSupport())
+							{
+								MInstance.DeleteLastTempFile(index + 1);
+							}
+						}
+					}
+					else
+					{
+						FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> websock not connected.");
+						Thread.Sleep(1000);
+					}
+				}
+			}
+			catch (ThreadAbortException)
+			{
+				FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> Second connection was forcefully closed");
+			}
+			catch (Exception ex)
+			{
+				FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> Exception in ReceiveDataForSecondConn " + ex.ToString());
+				FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> Second Conn Closed.");
+			}
+		}
+
+		public HostMainClass(FileTransferHostUI MainInstance, int i)
+		{
+			try
+			{
+				MInstance = MainInstance;
+				index = i;
+				App.IsUdpConnectionDic[index] = false;
+			}
+			catch (Exception ex)
+			{
+				FileBrowser.cs.RPCFTLog.WriteLogFile("E @ HostMainClass : " + ex.ToString());
+			}
+		}
+
+		public void StartConnection(int FreePort, string vproxy)
+		{
+			try
+			{
+				FileBrowser.cs.RPCFTLog.WriteLogFile("StartConnection -> " + index);
+				if (App.connType == 1)
+				{
+					InitializeMultipleLanConnection(FreePort);
+				}
+				else if (App.connType == 2)
+				{
+					InitializeClientSocketForWebSocket(SuiteLaunch: false, vproxy);
+				}
+				else if (App.connType == 3)
+				{
+					InitializeMultipleLanConnection(FreePort);
+				}
+				else if (App.connType == 4)
+				{
+					InitializeClientSocketForWebSocket(SuiteLaunch: true, vproxy);
+				}
+				if (App.connType == 2 || App.connType == 4 || App.connType == 6)
+				{
+					if (IsWSConnSuccess)
+					{
+						if (webSockClient != null)
+						{
+							if (webSockClient.isConnected)
+							{
+								if (ReceiveThread != null && ReceiveThread.IsAlive)
+								{
+									ReceiveThread.Abort();
+								}
+								ReceiveThread = null;
+								Thread.Sleep(10);
+								ReceiveThread = new Thread(delegate()
+								{
+									ReceiveDataFromViewer(FTConnectionType.Tcp);
+								});
+								ReceiveThread.SetApartmentState(ApartmentState.STA);
+								ReceiveThread.Start();
+							}
+							else
+							{
+								if (webSockClient != null)
+								{
+									webSockClient.CloseConnection();
+								}
+								FileBrowser.cs.RPCFTLog.WriteLogFile("WEBSOCK: Socket not connected...in Reconnection");
+							}
+						}
+					}
+					else
+					{
+						MInstance.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new MethodInvoker(delegate
+						{
+							System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
+						}));
+					}
+				}
+				if (IsWSConnSuccess && App.connType != 5)
+				{
+					if (SecondConnThread != null && SecondConnThread.IsAlive)
+					{
+						SecondConnThread.Abort();
+					}
+					SecondConnThread = new Thread(ReceiveDataForSecondConn);
+					SecondConnThread.SetApartmentState(ApartmentState.STA);
+					if (SecondConnThread != null)
+					{
+						SecondConnThread.Start();
+					}
+				}
+			}
+			catch (Exception ex)
+			{
+				FileBrowser.cs.RPCFTLog.WriteLogFile("E @ StartConnection : " + ex.ToString());
+			}
+		}
+
+		private void ReceiveDataFromViewer(FTConnectionType contype)
+		{
+			bool isUDP = false;
+			switch (contype)
+			{
+			case FTConnectionType.Tcp:
+				FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> WEBSOCK : Receive Data : Start");
+				break;
+			case FTConnectionType.Lan:
+				FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> LANSOCK : Receive Data : Start");
+				break;
+			case FTConnectionType.Udp:
+				FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> UDPSOCK : Receive Data : Start");
+				isUDP = true;
+				break;
+			}
+			try
+			{
+				while (IsSocketNotNull(contype))
+				{
+					if (!IsSocketConnected(contype))
+					{
+						ClosetheSocket(contype);
+						break;
+					}
+					PrintLogBeforeMessage(contype);
+					byte[] msg = new byte[1];
+					SocketCommunication.GetInstance.Receive(ref msg, 1, -1, index, isUDP);
+					PrintLogAfterMessage(contype, msg);
+					switch (msg[0])
+					{
+					case 68:
+						break;
+					case 171:
+						break;
+					case 1:
+						MInstance.CreateNewRemoteFolder(index, isUDP);
+						break;
+					case 16:
+						App.ResetV2HStopVariables(index);
+						if (MInstance.VersionCheckForDualEngineSupport())
+						{
+							App.ResetV2HStopVariables(index + 1);
+						}
+						MInstance.UpdateStopOrClose(BranoVo.Properties.strings.String_StopFileTransfer);
+						MInstance.ReceiveFilePathFromViewer(index, isUDP);
+						break;
+					case 17:
+						MInstance.RestoreItem(isFile: false, index, isUDP);
+						break;
+					case 35:
+						MInstance.UpdateStopOrClose(BranoVo.Properties.strings.String_StopFileTransfer);
+						MInstance.RestoreItem(isFile: true, index, isUDP);
+						break;
+					case 21:
+						App.ResetH2VStopVariables(index);
+						if (MInstance.VersionCheckForDualEngineSupport())
+						{
+							App.ResetH2VStopVariables(index + 1);
+						}
+						MInstance.UpdateStopOrClose(BranoVo.Properties.strings.String_StopFileTransfer);
+						MInstance.InitiateBackupFromHost(index, isUDP);
+						break;
+					case 41:
+						MInstance.SendV2HCompleteACK(index, isUDP);
+						break;
+					case 42:
+						MInstance.UpdateStopOrClose(BranoVo.Properties.strings.String_StopFileTransfer);
+						MInstance.StartH2VBackup(index, isUDP);
+						break;
+					case 43:
+						MInstance.UpdateStopOrClose(BranoVo.Properties.strings.String_StopFileTransfer);
+						MInstance.InitiateResumeBackupH2V(index, isUDP);
+						break;
+					case 52:
+						MInstance.SendH2VCompleteACK(index, isUDP);
+						break;
+					case 53:
+						if (App.TestingLogEnable)
+						{
+							FileBrowser.cs.RPCFTLog.WriteLogFile("end of a loop - added for cross platform");
+						}
+						break;
+					case 172:
+						MInstance.SendAliveACK(index, isUDP);
+						break;
+					case 238:
+						MInstance.SendFoldersFilesToViewer(index, isUDP);
+						break;
+					case 73:
+						MInstance.CalculateInternetSpeed(index, isUDP);
+						break;
+					case 76:
+						MInstance.SendUPLOADJsonDataToViewer(index, isUDP);
+						break;
+					case 78:
+						MInstance.SendSearchJsonDataToViewer(index, isUDP);
+						break;
+					case 80:
+						MInstance.GetZipFolderDetails(index, isUDP);
+						break;
+					case 83:
+						MInstance.GetLisitingPathAndSendJsonDataToViewer(index, isUDP);
+						break;
+					default:
+						FileBrowser.cs.RPCFTLog.WriteLogFile("Unknown message type in con -> " + contype + " -> " + index + " : " + msg[0]);
+						break;
+					}
+				}
+			}
+			catch (ThreadAbortException ex6)
+			{
+				FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> ThreadAbortException @ ReceiveDataFromViewer : " + ex6.ToString());
+			}
+			catch (SocketException ex7)
+			{
+				ClosetheSocket(contype);
+				FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> socket exception @ ReceiveDataFromViewer : " + ex7.ToString());
+			}
+			catch (Exception ex8)
+			{
+				ClosetheSocket(contype);
+				FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> " + contype.ToString() + " EXCEPTION : ReceiveDataFromViewer :" + ex8.ToString());
+			}
+		}
+
+		private void PrintLogAfterMessage(FTConnectionType contype, byte[] msgType)
+		{
+			if (App.TestingLogEnable)
+			{
+				switch (contype)
+				{
+				case FTConnectionType.Tcp:
+					FileBrowser.cs.RPCFTLog.WriteLogFileWSstring("websock " + index + " msg : " + msgType[0]);
+					break;
+				case FTConnectionType.Lan:
+					FileBrowser.cs.RPCFTLog.WriteLogFileWSstring("lansock " + index + " msg : " + msgType[0]);
+					break;
+				case FTConnectionType.Udp:
+					FileBrowser.cs.RPCFTLog.WriteLogFileWSstring("udpsock " + index + " msg : " + msgType[0]);
+					break;
+				}
+			}
+		}
+
+		private void PrintLogBeforeMessage(FTConnectionType contype)
+		{
+			if (App.TestingLogEnable)
+			{
+				switch (contype)
+				{
+				case FTConnectionType.Tcp:
+					FileBrowser.cs.RPCFTLog.WriteLogFileWSstring(index + " -> WEBSOCK: Ready to Receive Data");
+					break;
+				case FTConnectionType.Lan:
+					FileBrowser.cs.RPCFTLog.WriteLogFileWSstring(index + " -> LANSOCK : Ready to Receive Data");
+					break;
+				case FTConnectionType.Udp:
+					FileBrowser.cs.RPCFTLog.WriteLogFileWSstring(index + " -> UDPSOCK : Ready to Receive Data");
+					break;
+				}
+			}
+		}
+
+		private bool IsSocketNotNull(FTConnectionType contype)
+		{
+			switch (contype)
+			{
+			case FTConnectionType.Tcp:
+				return webSockClient != null;
+			case FTConnectionType.Lan:
+				return LanSocket != null;
+			case FTConnectionType.Udp:
+				return udpsocket != null;
+			default:
+				return false;
+			}
+		}
+
+		private bool IsSocketConnected(FTConnectionType contype)
+		{
+			switch (contype)
+			{
+			case FTConnectionType.Tcp:
+				return webSockClient.isConnected;
+			case FTConnectionType.Lan:
+				return LanSocket.Connected;
+			case FTConnectionType.Udp:
+				return udpsocket.IsConnected;
+			default:
+				return false;
+			}
+		}
+
+		private void ClosetheSocket(FTConnectionType contype)
+		{
+			switch (contype)
+			{
+			case FTConnectionType.Tcp:
+				if (webSockClient != null)
+				{
+					webSockClient.CloseConnection();
+				}
+				break;
+			case FTConnectionType.Lan:
+				if (LanSocket != null)
+				{
+					LanSocket.Shutdown(SocketShutdown.Both);
+					LanSocket.Close();
+				}
+				break;
+			case FTConnectionType.Udp:
+				StopUdpConnection();
+				break;
+			}
+		}
+
+		protected virtual void Dispose(bool disposing)
+		{
+			if (!disposedValue)
+			{
+				disposedValue = true;
+			}
+		}
+
+		void IDisposable.Dispose()
+		{
+			Dispose(disposing: true);
+			GC.SuppressFinalize(this);
+		}
+
+		public void Dispose()
+		{
+			Dispose(disposing: true);
+		}
+	}
+}
