@@ -135,7 +135,7 @@ namespace WebSocketClient_Con2
 
         private void ws_OnMessage_Con2(object sender, MessageEventArgs e)
         {
-            if (e.Type == WebSocketSharp.Opcode.Binary)
+            if (e.IsBinary)
             {
                 lock (_handle2)
                 {
@@ -160,7 +160,7 @@ namespace WebSocketClient_Con2
             }
             else
             {
-                if (e.Type == WebSocketSharp.Opcode.Text)
+                if (e.IsText)
                 {
                     RPCFTLog.WriteLogFile("websock 2 : " + e.Data);
                     if (e.Data.Contains("\"success_code\":\"201\""))
@@ -244,10 +244,10 @@ namespace WebSocketClient_Con2
         {
             if (strData != null)
             {
-                if (!ws2.Send(strData))
+                if (!SendAndCheck(strData))
                 {
                     System.Threading.Thread.Sleep(10);
-                    if (!ws2.Send(strData))
+                    if (!SendAndCheck(strData))
                     {
                         RPCFTLog.WriteLogFile("Send Failed... readyState of socket is " + ws2.ReadyState.ToString());
                         BranoVo.App.SendHostClosetoPopup();
@@ -269,10 +269,10 @@ namespace WebSocketClient_Con2
         {
             if (byteData != null)
             {
-                if (!ws2.Send(byteData))
+                if (!SendAndCheck(byteData))
                 {
                     System.Threading.Thread.Sleep(10);
-                    if (!ws2.Send(byteData))
+                    if (!SendAndCheck(byteData))
                     {
                         RPCFTLog.WriteLogFile("Send Failed... readyState of socket is " + ws2.ReadyState.ToString());
                         BranoVo.App.SendHostClosetoPopup();
@@ -291,6 +291,20 @@ namespace WebSocketClient_Con2
             }
             return false;
         }
+        // WebSocketSharp's Send returns nothing and throws once the socket is closed:
+        // a send failed when the socket is no longer open.
+        private bool SendAndCheck(string strData)
+        {
+            try { ws2.Send(strData); } catch (InvalidOperationException) { }
+            return ws2.ReadyState == WebSocketState.Open;
+        }
+
+        private bool SendAndCheck(byte[] byteData)
+        {
+            try { ws2.Send(byteData); } catch (InvalidOperationException) { }
+            return ws2.ReadyState == WebSocketState.Open;
+        }
+
         public void CloseConnection()
         {
             ws2.Close();

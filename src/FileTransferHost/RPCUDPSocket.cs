@@ -78,7 +78,7 @@ namespace BranoVo
 		public RPCUDPSocket(int ncon)
 		{
 			con = ncon;
-			thishandle = FileTransferHostUI.GetCurrentHandle();
+			thishandle = GetCurrentHandle();
 			RPCFTLog.WriteLogFileWSstring(con.ToString() + ", thishandle : " + thishandle.ToString());
 		}
 

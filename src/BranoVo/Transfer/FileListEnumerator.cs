@@ -3,7 +3,7 @@ using BranoVo.Transfer;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Win32API;
+using DirEnumerator = BranoVo.Win32API.DirEnumerator;
 
 class CFileListEnumerator
 {

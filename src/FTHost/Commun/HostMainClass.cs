@@ -1,11 +1,7 @@
 using FileBrowser.cs;
 using Newtonsoft.Json;
 using Ninja.WebSockets;
-using JALVERAFileAccess.Core;
-using ElneNo.Core;
-using BranoVo.Core;
 using BranoVo.Properties;
-using Shell32;
 using System;
 using System.IO;
 using System.IO.Compression;

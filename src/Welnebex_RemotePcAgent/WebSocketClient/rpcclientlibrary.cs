@@ -129,7 +129,7 @@ namespace WebSocketClient
 
         void ws_OnMessage(object sender, MessageEventArgs e)
         {
-            if (e.Type == WebSocketSharp.Opcode.Binary)
+            if (e.IsBinary)
             {
                 lock (_handle)
                 {
@@ -149,7 +149,7 @@ namespace WebSocketClient
                     }
                 }
             }
-            else if (e.Type == WebSocketSharp.Opcode.Text)
+            else if (e.IsText)
             {
                 RPCFTLog.WriteLogFileWSstring(index.ToString() + " -> JALVERA websock 1 str : " + e.Data);
                 if (e.Data.Contains("\"success_code\":\"201\""))
@@ -256,10 +256,10 @@ namespace WebSocketClient
             if (strData != null)
             {
 
-                if (ws.Send(strData) == false)
+                if (SendAndCheck(strData) == false)
                 {
                     Thread.Sleep(10);
-                    if (ws.Send(strData) == false)
+                    if (SendAndCheck(strData) == false)
                     {
                         RPCFTLog.WriteLogFile(index.ToString() + " -> JALVERA Send Failed... readyState of socket is " + ws.ReadyState.ToString());
                         BranoVo.App.DeleteZipFileIfExists(index);
@@ -291,10 +291,10 @@ namespace WebSocketClient
         {
             if (byteData != null)
             {
-                if (ws.Send(byteData) == false)
+                if (SendAndCheck(byteData) == false)
                 {
                     Thread.Sleep(10);
-                    if (ws.Send(byteData) == false)
+                    if (SendAndCheck(byteData) == false)
                     {
                         RPCFTLog.WriteLogFile(index.ToString() + " -> JALVERA Send Failed... readyState of socket is " + ws.ReadyState.ToString());
                         BranoVo.App.DeleteZipFileIfExists(index);
@@ -321,6 +321,20 @@ namespace WebSocketClient
             }
             return false;
 
+        }
+
+        // WebSocketSharp's Send returns nothing and throws once the socket is closed:
+        // a send failed when the socket is no longer open.
+        private bool SendAndCheck(string strData)
+        {
+            try { ws.Send(strData); } catch (InvalidOperationException) { }
+            return ws.ReadyState == WebSocketState.Open;
+        }
+
+        private bool SendAndCheck(byte[] byteData)
+        {
+            try { ws.Send(byteData); } catch (InvalidOperationException) { }
+            return ws.ReadyState == WebSocketState.Open;
         }
 
         public void CloseConnection()

@@ -10,7 +10,6 @@ using System.Management;
 //ED-2321 - WS - Start
 using Newtonsoft.Json.Linq;
 using Ninja.WebSockets;
-using BranoVo.Common.Common;
 //ED-2321 - WS - End
 
 namespace BranoVo

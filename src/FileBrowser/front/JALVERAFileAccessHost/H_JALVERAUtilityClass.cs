@@ -460,6 +460,9 @@ namespace BranoVo
         public void SetSocketObject(Socket sock,int index)
         {
             m_LanSockDic[index] = sock;
+            // Connections 0 and 2 are read and written through their own fields.
+            if (index == 0) m_lanSock = sock;
+            else if (index == 2) m_lanSock2 = sock;
         }
         public void SetSocketObject(JALVERANinjaWebSocketClient webSock)
         {
@@ -472,6 +475,8 @@ namespace BranoVo
         public void SetSocketObject(JALVERANinjaWebSocketClient webSock, int index)
         {
             m_WebSockDic[index] = webSock;
+            if (index == 0) m_WebSock = webSock;
+            else if (index == 2) m_WebSock2 = webSock;
         }
         public void SetSocketObject(RPCUDPSocket udpSock)
         {
@@ -480,6 +485,8 @@ namespace BranoVo
         public void SetSocketObject(RPCUDPSocket udpSock, int index)
         {
             m_UDPSockDic[index] = udpSock;
+            if (index == 0) m_UDPSock = udpSock;
+            else if (index == 2) m_UDPSock2 = udpSock;
         }
         public void SetSecondSocketObject(JALVERANinjaWebSocketClient webSock2)
         {

@@ -1,0 +1,10 @@
+namespace BranoVo.Transfer
+{
+    public enum PathStatus
+    {
+        DoesNotExist,
+        FileExists,
+        DirectoryExists,
+        Error
+    }
+}

@@ -1,0 +1,9 @@
+namespace BranoVo
+{
+    public enum LanConnectionType
+    {
+        client,
+        dynamicclient,
+        dynamicserver
+    }
+}
