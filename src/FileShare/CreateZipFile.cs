@@ -143,6 +143,8 @@ namespace BranoVo
                             });
                         }
                     }
+                    filepath = zippath;
+                    bCreated = true;
                     RPCFTLog.WriteLogFile("Create Zip End : " + zippath + ", bzipcreated : " + bCreated.ToString());
                 }
             }
