@@ -2,7 +2,8 @@ namespace BranoVo.Common
 {
     public enum WebUrlEnum
     {
-        UpdateEndTime
+        UpdateEndTime,
+        BrivedorSyncDetails
     }
 
     /// <summary>
@@ -26,6 +27,8 @@ namespace BranoVo.Common
             {
                 case WebUrlEnum.UpdateEndTime:
                     return baseUrl + "/fileaccess/update_end_time";
+                case WebUrlEnum.BrivedorSyncDetails:
+                    return baseUrl + "/fileaccess/brivedor_sync_details";
             }
             return baseUrl;
         }
