@@ -523,6 +523,10 @@ namespace BranoVo
 								MInstance.DeleteLastTempFile(index + 1);
 							}
 						}
+						else
+						{
+							MInstance.ReceiveWebSocketText(text, index, webSockClient);
+						}
 					}
 					else
 					{
