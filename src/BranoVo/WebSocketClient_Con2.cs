@@ -244,10 +244,10 @@ namespace WebSocketClient_Con2
         {
             if (strData != null)
             {
-                if (!SendAndCheck(strData))
+                if (!WebSocketClient.JALVERAWebSocketClient.SendAndCheck(ws2, strData))
                 {
                     System.Threading.Thread.Sleep(10);
-                    if (!SendAndCheck(strData))
+                    if (!WebSocketClient.JALVERAWebSocketClient.SendAndCheck(ws2, strData))
                     {
                         RPCFTLog.WriteLogFile("Send Failed... readyState of socket is " + ws2.ReadyState.ToString());
                         BranoVo.App.SendHostClosetoPopup();
@@ -269,10 +269,10 @@ namespace WebSocketClient_Con2
         {
             if (byteData != null)
             {
-                if (!SendAndCheck(byteData))
+                if (!WebSocketClient.JALVERAWebSocketClient.SendAndCheck(ws2, byteData))
                 {
                     System.Threading.Thread.Sleep(10);
-                    if (!SendAndCheck(byteData))
+                    if (!WebSocketClient.JALVERAWebSocketClient.SendAndCheck(ws2, byteData))
                     {
                         RPCFTLog.WriteLogFile("Send Failed... readyState of socket is " + ws2.ReadyState.ToString());
                         BranoVo.App.SendHostClosetoPopup();
@@ -291,20 +291,6 @@ namespace WebSocketClient_Con2
             }
             return false;
         }
-        // WebSocketSharp's Send returns nothing and throws once the socket is closed:
-        // a send failed when the socket is no longer open.
-        private bool SendAndCheck(string strData)
-        {
-            try { ws2.Send(strData); } catch (InvalidOperationException) { }
-            return ws2.ReadyState == WebSocketState.Open;
-        }
-
-        private bool SendAndCheck(byte[] byteData)
-        {
-            try { ws2.Send(byteData); } catch (InvalidOperationException) { }
-            return ws2.ReadyState == WebSocketState.Open;
-        }
-
         public void CloseConnection()
         {
             ws2.Close();

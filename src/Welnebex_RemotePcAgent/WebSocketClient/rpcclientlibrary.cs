@@ -256,10 +256,10 @@ namespace WebSocketClient
             if (strData != null)
             {
 
-                if (SendAndCheck(strData) == false)
+                if (SendAndCheck(ws, strData) == false)
                 {
                     Thread.Sleep(10);
-                    if (SendAndCheck(strData) == false)
+                    if (SendAndCheck(ws, strData) == false)
                     {
                         RPCFTLog.WriteLogFile(index.ToString() + " -> JALVERA Send Failed... readyState of socket is " + ws.ReadyState.ToString());
                         BranoVo.App.DeleteZipFileIfExists(index);
@@ -291,10 +291,10 @@ namespace WebSocketClient
         {
             if (byteData != null)
             {
-                if (SendAndCheck(byteData) == false)
+                if (SendAndCheck(ws, byteData) == false)
                 {
                     Thread.Sleep(10);
-                    if (SendAndCheck(byteData) == false)
+                    if (SendAndCheck(ws, byteData) == false)
                     {
                         RPCFTLog.WriteLogFile(index.ToString() + " -> JALVERA Send Failed... readyState of socket is " + ws.ReadyState.ToString());
                         BranoVo.App.DeleteZipFileIfExists(index);
@@ -325,16 +325,16 @@ namespace WebSocketClient
 
         // WebSocketSharp's Send returns nothing and throws once the socket is closed:
         // a send failed when the socket is no longer open.
-        private bool SendAndCheck(string strData)
+        internal static bool SendAndCheck(WebSocketSharp.WebSocket socket, string strData)
         {
-            try { ws.Send(strData); } catch (InvalidOperationException) { }
-            return ws.ReadyState == WebSocketState.Open;
+            try { socket.Send(strData); } catch (InvalidOperationException) { }
+            return socket.ReadyState == WebSocketState.Open;
         }
 
-        private bool SendAndCheck(byte[] byteData)
+        internal static bool SendAndCheck(WebSocketSharp.WebSocket socket, byte[] byteData)
         {
-            try { ws.Send(byteData); } catch (InvalidOperationException) { }
-            return ws.ReadyState == WebSocketState.Open;
+            try { socket.Send(byteData); } catch (InvalidOperationException) { }
+            return socket.ReadyState == WebSocketState.Open;
         }
 
         public void CloseConnection()

@@ -27,10 +27,9 @@ namespace BranoVo
         public void CreateNewRemoteFolder(int con, bool isUDP)
         {
             int result = JALVERAConstants.JALVERA_FT_CMD_CREATE_NEW_FOLDER_FAILED;
-            int length = ReceiveInt32(con, isUDP);
-            if (length > 0)
+            string path = ReceivePath(con, isUDP);
+            if (path != null)
             {
-                string path = WindowsPath(ReceiveString(length, con, isUDP));
                 string error;
                 if (LongFilePathHandler.CreateLongPathDirectories(path, out error))
                 {

@@ -45,15 +45,9 @@ namespace BranoVo
         private void SendRequestedFiles(bool resume, int con, bool isUDP)
         {
             UpdateUI(strings.String_Transferringfiles);
-            while (true)
+            string path;
+            while ((path = ReceivePath(con, isUDP)) != null)
             {
-                int length = ReceiveInt32(con, isUDP);
-                if (length <= 0)
-                {
-                    RPCFTLog.WriteLogFile(con + " -> H2V file requests end : " + length);
-                    break;
-                }
-                string path = WindowsPath(ReceiveString(length, con, isUDP));
                 long offset = resume ? ReceiveInt64(con, isUDP) : 0;
 
                 if (!SendFile(path, offset, con, isUDP))

@@ -56,15 +56,9 @@ namespace BranoVo
         public void RestoreItem(bool isFile, int con, bool isUDP)
         {
             UpdateUI(strings.String_Transferringfiles);
-            while (true)
+            string path;
+            while ((path = ReceivePath(con, isUDP)) != null)
             {
-                int length = ReceiveInt32(con, isUDP);
-                if (length <= 0)
-                {
-                    RPCFTLog.WriteLogFile(con + " -> V2H items end : " + length);
-                    break;
-                }
-                string path = WindowsPath(ReceiveString(length, con, isUDP));
                 int type = ReceiveInt32(con, isUDP);
                 string error;
 
