@@ -51,7 +51,8 @@ namespace BranoVo
         /// <summary>
         /// 17 / 35: receives the viewer's items; isFile is true for 35, the resume, where each file
         /// goes on from the bytes already in its .part file. Per item: string path (int32 0 when done,
-        /// -5 when stopped), int32 type; a file also int64 size and string last-write time.
+        /// -5 when stopped), int32 type; a file also int64 size and string last-write time. Once the
+        /// host's Stop is set, the next item is answered -5 and the transfer ends.
         /// </summary>
         public void RestoreItem(bool isFile, int con, bool isUDP)
         {
@@ -61,6 +62,24 @@ namespace BranoVo
             {
                 int type = ReceiveInt32(con, isUDP);
                 string error;
+                long size = 0;
+                DateTime lastWriteTime = DateTime.MinValue;
+                bool bHasLastWriteTime = false;
+                if (type != JALVERAConstants.FOLDER)
+                {
+                    size = ReceiveInt64(con, isUDP);
+                    bHasLastWriteTime = DateTime.TryParseExact(ReceiveString(ReceiveInt32(con, isUDP), con, isUDP), "MM/dd/yyyy HH:mm:ss",
+                        CultureInfo.InvariantCulture, DateTimeStyles.None, out lastWriteTime);
+                    RPCFTLog.WriteLogFile(con + " -> V2H file, size : " + size);
+                }
+
+                // The host's Stop: this item is answered -5, as the host answers a stop in H2V.
+                if (App.GetstopFT(con))
+                {
+                    RPCFTLog.WriteLogFile(con + " -> V2H stopped on the host at : " + path);
+                    SendInt32(-5, con, isUDP);
+                    return;
+                }
 
                 if (type == JALVERAConstants.FOLDER)
                 {
@@ -73,12 +92,6 @@ namespace BranoVo
                     SendInt32(bCreated ? JALVERAConstants.JALVERA_FT_CMD_ACKFORENDOFFILE : JALVERAConstants.JALVERA_DD_CMD_V2H_DESTINATIONWRITEPERMISSIONISSUE, con, isUDP);
                     continue;
                 }
-
-                long size = ReceiveInt64(con, isUDP);
-                DateTime lastWriteTime;
-                bool bHasLastWriteTime = DateTime.TryParseExact(ReceiveString(ReceiveInt32(con, isUDP), con, isUDP), "MM/dd/yyyy HH:mm:ss",
-                    CultureInfo.InvariantCulture, DateTimeStyles.None, out lastWriteTime);
-                RPCFTLog.WriteLogFile(con + " -> V2H file, size : " + size);
 
                 if (!ReceiveFile(path, isFile, bHasLastWriteTime ? lastWriteTime : (DateTime?)null, con, isUDP))
                 {
