@@ -62,12 +62,11 @@ namespace BranoVo
             {
                 int type = ReceiveInt32(con, isUDP);
                 string error;
-                long size = 0;
                 DateTime lastWriteTime = DateTime.MinValue;
                 bool bHasLastWriteTime = false;
                 if (type != JALVERAConstants.FOLDER)
                 {
-                    size = ReceiveInt64(con, isUDP);
+                    long size = ReceiveInt64(con, isUDP);
                     bHasLastWriteTime = DateTime.TryParseExact(ReceiveString(ReceiveInt32(con, isUDP), con, isUDP), "MM/dd/yyyy HH:mm:ss",
                         CultureInfo.InvariantCulture, DateTimeStyles.None, out lastWriteTime);
                     RPCFTLog.WriteLogFile(con + " -> V2H file, size : " + size);
