@@ -847,7 +847,10 @@ namespace BranoVo
 			case FTConnectionType.Lan:
 				if (LanSocket != null)
 				{
-					LanSocket.Shutdown(SocketShutdown.Both);
+					if (LanSocket.Connected)
+					{
+						LanSocket.Shutdown(SocketShutdown.Both);
+					}
 					LanSocket.Close();
 				}
 				break;
