@@ -244,6 +244,10 @@ namespace WebSocketClient
             while (_textMessageQueue.Count <= 0)
             {
                 Thread.Sleep(50);
+                if (isConnected == false)
+                {
+                    throw new SocketException();
+                }
             }
 
             _textMessageQueue.TryDequeue(out retVal);

@@ -161,6 +161,7 @@ namespace BranoVo
             catch (Exception ex)
             {
                 RPCFTLog.WriteLogFile(index.ToString() + " -> E @ SendTextAsync : " + ex.Message);
+                bIsSocketConnected = false;
                 App.DeleteZipFileIfExists(index);
                 if (index == 0)
                 {
@@ -322,6 +323,8 @@ namespace BranoVo
                 while (_textMessageQueue.Count <= 0)
                 {
                     Thread.Sleep(50);
+                    if (!bIsSocketConnected)
+                        throw new SocketException();
                 }
                 _textMessageQueue.TryDequeue(out strReceivedData);
             }
@@ -343,6 +346,7 @@ namespace BranoVo
                 if (strData == null)
                     return false;
                 Task.Run(() => SendTextAsync(strData)).Wait();
+                return bIsSocketConnected;
             }
             else
             {
@@ -366,6 +370,7 @@ namespace BranoVo
                     throw new SocketException();
                 }
                 Task.Run(() => SendBytesAsync(byteData)).Wait();
+                return bIsSocketConnected;
             }
             else
             {
@@ -565,6 +570,8 @@ namespace BranoVo
                                     }
                                     {
                                         int iBytesReceived = m_lanSock.Receive(ArrToSend, iRemainingBytes, iNumBytesReceived, SocketFlags.None);
+                                        if (iBytesReceived == 0) // the viewer has closed the connection
+                                            throw new SocketException();
                                         iNumBytesReceived -= iBytesReceived;
                                     }
                                 } while (iNumBytesReceived > 0);
@@ -585,6 +592,8 @@ namespace BranoVo
                                     }
                                     {
                                         int iBytesReceived = m_lanSock.Receive(ArrToSend, iRemainingBytes, iNumBytesReceived, SocketFlags.None);
+                                        if (iBytesReceived == 0) // the viewer has closed the connection
+                                            throw new SocketException();
                                         iNumBytesReceived -= iBytesReceived;
                                     }
                                 } while (iNumBytesReceived > 0);
@@ -615,6 +624,8 @@ namespace BranoVo
                                     }
                                     {
                                         int iBytesReceived = m_lanSock2.Receive(ArrToSend, iRemainingBytes, iNumBytesReceived, SocketFlags.None);
+                                        if (iBytesReceived == 0) // the viewer has closed the connection
+                                            throw new SocketException();
                                         iNumBytesReceived -= iBytesReceived;
                                     }
                                 } while (iNumBytesReceived > 0);
@@ -635,6 +646,8 @@ namespace BranoVo
                                     }
                                     {
                                         int iBytesReceived = m_lanSock2.Receive(ArrToSend, iRemainingBytes, iNumBytesReceived, SocketFlags.None);
+                                        if (iBytesReceived == 0) // the viewer has closed the connection
+                                            throw new SocketException();
                                         iNumBytesReceived -= iBytesReceived;
                                     }
                                 } while (iNumBytesReceived > 0);
@@ -665,6 +678,8 @@ namespace BranoVo
                                     }
                                     {
                                         int iBytesReceived = m_LanSockDic[con].Receive(ArrToSend, iRemainingBytes, iNumBytesReceived, SocketFlags.None);
+                                        if (iBytesReceived == 0) // the viewer has closed the connection
+                                            throw new SocketException();
                                         iNumBytesReceived -= iBytesReceived;
                                     }
                                 } while (iNumBytesReceived > 0);
@@ -685,6 +700,8 @@ namespace BranoVo
                                     }
                                     {
                                         int iBytesReceived = m_LanSockDic[con].Receive(ArrToSend, iRemainingBytes, iNumBytesReceived, SocketFlags.None);
+                                        if (iBytesReceived == 0) // the viewer has closed the connection
+                                            throw new SocketException();
                                         iNumBytesReceived -= iBytesReceived;
                                     }
                                 } while (iNumBytesReceived > 0);
