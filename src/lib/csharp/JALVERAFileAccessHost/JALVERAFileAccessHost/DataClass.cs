@@ -40,8 +40,7 @@ namespace BranoVo {
         }
 
         private void Timer_Elapsed(object sender, ElapsedEventArgs e) {
-            this.latestAction?.Invoke();
-            this.latestAction = null;
+            Interlocked.Exchange(ref this.latestAction, null)?.Invoke();
 
             if (this.latestAction != null) {
                 this.timer.Start();
