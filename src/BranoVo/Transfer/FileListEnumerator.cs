@@ -130,7 +130,7 @@ class CFileListEnumerator
             {
                 bool bFirstItemFind = false;
 
-                while ((!bFirstItemFind) && (DirEnumerator.FindNextFile(m_hFindFile, ref m_lpFindFileData)))
+                do
                 {
                     if (!BasicFilter(m_lpFindFileData.cFileName))
                     {
@@ -142,6 +142,7 @@ class CFileListEnumerator
                         }
                     }
                 }
+                while ((!bFirstItemFind) && (DirEnumerator.FindNextFile(m_hFindFile, ref m_lpFindFileData)));
                 if (!bFirstItemFind)
                 {
                     nRetItem = 0;
@@ -266,7 +267,7 @@ class CFileListEnumerator
             {
                 bool bFirstItemFind = false;
 
-                while ((!bFirstItemFind) && (DirEnumerator.FindNextFile(m_hFindFile, ref m_lpFindFileData)))
+                do
                 {
                     if (!BasicFilter(m_lpFindFileData.cFileName))
                     {
@@ -279,6 +280,7 @@ class CFileListEnumerator
                         }
                     }
                 }
+                while ((!bFirstItemFind) && (DirEnumerator.FindNextFile(m_hFindFile, ref m_lpFindFileData)));
                 if (!bFirstItemFind)
                 {
                     nRetItem = 0;

@@ -111,7 +111,7 @@ namespace BranoVo
                 if (m_hFindFile != hFile)
                 {
                     bool bFileFound = false;
-                    while (bFileFound == false && Win32API.DirEnumerator.FindNextFile(this.m_hFindFile, ref this.m_lpFindFileData) == true)
+                    do
                     {
                         if (App.bAbortSearchDic[con])
                         {
@@ -180,6 +180,7 @@ namespace BranoVo
                             }
                         }
                     }
+                    while (bFileFound == false && Win32API.DirEnumerator.FindNextFile(this.m_hFindFile, ref this.m_lpFindFileData) == true);
 
                     if (bFileFound == false)
                     {

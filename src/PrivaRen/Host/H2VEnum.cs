@@ -108,7 +108,7 @@ namespace BranoVo
                 if (m_hFindFile != hObject)
                 {
                     bool bVal = false;
-                    while (!bVal && Win32.FindNextFile(m_hFindFile, ref m_lpFindFileData))
+                    do
                     {
                         if (!App.GetstopFT(con))
                         {//item is valid when its not "." or ".."
@@ -136,6 +136,7 @@ namespace BranoVo
                         }
 
                     }
+                    while (!bVal && Win32.FindNextFile(m_hFindFile, ref m_lpFindFileData));
 
                     if (!bVal)
                     {
