@@ -4,6 +4,7 @@ using System.IO.Compression;
 using System.Collections.Generic;
 using System.Security.AccessControl;
 using System.Security.Cryptography;
+using System.Security.Principal;
 using System.Diagnostics;
 using BranoVo.Transfer;
 using System.Linq;
@@ -132,7 +133,6 @@ namespace BranoVo
                     {
                         using (var folder = new ZipArchive(fileStream, ZipArchiveMode.Create))
                         {
-                            zipfolderpath = zipfolderpath.GetRange(0, 1);
                             zipfolderpath.ForEach(file =>
                             {
                                 try
@@ -169,7 +169,7 @@ namespace BranoVo
                         return;
                     }
                     else if (!LongFilePathHandler.SetDirectoryAccessControl(folderpath,
-                        new FileSystemAccessRule("Everyone", FileSystemRights.FullControl, AccessControlType.Allow), out sErrMessage))
+                        new FileSystemAccessRule(WindowsIdentity.GetCurrent().User, FileSystemRights.FullControl, AccessControlType.Allow), out sErrMessage))
                     {
                         RPCFTLog.WriteLogFile("E @ CreateDirAddAccessRule:SetDirectoryAccessControl " + sErrMessage);
                     }
@@ -277,7 +277,7 @@ namespace BranoVo
         }
         void IDisposable.Dispose()
         {
-            Dispose(true);
+            Dispose();
         }
     }
 }
