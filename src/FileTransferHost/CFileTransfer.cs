@@ -51,8 +51,8 @@ namespace BranoVo
 					if (!Transfer.LongFilePathHandler.GetLongFilePathItemDetails(fileSource, out fileinfo, out FileinfoError))
 					{
 						RPCFTLog.WriteLogFile("E @ send_upload_list_info_to_Viewer " + FileinfoError);
-						result = 0;
-						break;
+						App.H2VPartialTransferFailureDic[con] = true;
+						continue;
 					}
 					byte[] byt = System.Text.Encoding.UTF8.GetBytes(fileSource);
 					path_len = byt.Length;

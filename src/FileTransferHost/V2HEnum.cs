@@ -90,6 +90,7 @@ namespace BranoVo
 			catch (Exception Ex)
 			{
 				RPCFTLog.WriteLogFile(con.ToString() + " -> E @ ReceiveEnumeratedItemJsonListFromViewer : " + Ex.ToString());
+				result = false;
 			}
 			
 			return result;
