@@ -30,6 +30,8 @@ namespace BranoVo.Transfer
         private const uint FILE_ATTRIBUTE_DIRECTORY = 0x00000010;
         private const uint FILE_ATTRIBUTE_NORMAL = 0x00000080;
         private const uint GENERIC_WRITE = 0x40000000;
+        private const uint FILE_WRITE_ATTRIBUTES = 0x00000100;
+        private const uint FILE_ATTRIBUTE_REPARSE_POINT = 0x00000400;
         private const uint DACL_SECURITY_INFORMATION = 0x00000004;
         private const uint OWNER_SECURITY_INFORMATION = 0x00000001;
         private const uint GROUP_SECURITY_INFORMATION = 0x00000002;
@@ -155,6 +157,9 @@ namespace BranoVo.Transfer
             IntPtr pSidGroup,
             IntPtr pDacl,
             IntPtr pSacl);
+
+        [DllImport("advapi32.dll")]
+        private static extern uint GetSecurityDescriptorLength(IntPtr pSecurityDescriptor);
 
         [DllImport("kernel32.dll", SetLastError = true)]
         private static extern bool LocalFree(IntPtr hMem);
@@ -685,6 +690,8 @@ namespace BranoVo.Transfer
                     }
 
                     fileStream = new FileStream(safeHandle, access);
+                    if (mode == FileMode.Append)
+                        fileStream.Seek(0, SeekOrigin.End);
                     return true;
                 }
                 catch (UnauthorizedAccessException)
@@ -944,7 +951,7 @@ namespace BranoVo.Transfer
                     // Open file handle with FILE_ATTRIBUTE_NORMAL
                     IntPtr handle = CreateFileW(
                         extendedPath,
-                        GENERIC_WRITE,
+                        FILE_WRITE_ATTRIBUTES, // allowed on a read-only file, unlike GENERIC_WRITE
                         FILE_SHARE_READ | FILE_SHARE_WRITE,
                         IntPtr.Zero,
                         OPEN_EXISTING,
@@ -1407,7 +1414,9 @@ namespace BranoVo.Transfer
                     // Recursively delete subdirectories
                     foreach (string subDir in directoryPaths)
                     {
-                        if (!DeleteLongPathDirectory(subDir, true, out errorMessage))
+                        // A junction or directory link is removed itself; its target's files stay
+                        bool isLink = (GetFileAttributesW(subDir) & FILE_ATTRIBUTE_REPARSE_POINT) != 0;
+                        if (!DeleteLongPathDirectory(subDir, !isLink, out errorMessage))
                         {
                             RPCFTLog.WriteLogFile("E @ DeleteLongPathDirectory: " + errorMessage);
                             return false;
@@ -1556,12 +1565,17 @@ namespace BranoVo.Transfer
 
                 try
                 {
-                    // Convert FileSystemAccessRule to ACL entry
+                    // Convert FileSystemAccessRule to ACL entry, added to the directory's current rules
                     DirectorySecurity dirSecurity = new DirectorySecurity();
+                    byte[] currentDescriptor = new byte[GetSecurityDescriptorLength(pSD)];
+                    Marshal.Copy(pSD, currentDescriptor, 0, currentDescriptor.Length);
+                    dirSecurity.SetSecurityDescriptorBinaryForm(currentDescriptor, AccessControlSections.Access);
                     dirSecurity.AddAccessRule(accessRule);
 
                     // Extract the new ACL from DirectorySecurity
-                    byte[] aclBytes = dirSecurity.GetSecurityDescriptorBinaryForm();
+                    RawAcl newDacl = new RawSecurityDescriptor(dirSecurity.GetSecurityDescriptorBinaryForm(), 0).DiscretionaryAcl;
+                    byte[] aclBytes = new byte[newDacl.BinaryLength];
+                    newDacl.GetBinaryForm(aclBytes, 0);
                     IntPtr pNewDacl = Marshal.AllocHGlobal(aclBytes.Length);
                     Marshal.Copy(aclBytes, 0, pNewDacl, aclBytes.Length);
 
