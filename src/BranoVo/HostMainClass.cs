@@ -94,7 +94,7 @@ namespace BranoVo
 				UpdateElementsPostLanConnection();
 				return;
 			}
-			FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> Lan Connection Failed.");
+			RPCFTLog.WriteLogFile(index + " -> Lan Connection Failed.");
 			if (thread != null && thread.IsAlive)
 			{
 				thread.Abort();
@@ -116,7 +116,7 @@ namespace BranoVo
 				UpdateElementsPostLanConnection();
 				return;
 			}
-			FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> Lan Connection Failed.");
+			RPCFTLog.WriteLogFile(index + " -> Lan Connection Failed.");
 			if (thread != null && thread.IsAlive)
 			{
 				thread.Abort();
@@ -131,11 +131,11 @@ namespace BranoVo
 				num++;
 				if (num % 10 == 1)
 				{
-					FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> LanFailed");
+					RPCFTLog.WriteLogFile(index + " -> LanFailed");
 				}
 				if (num == 50)
 				{
-					FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> Lan 10 secs Timeout");
+					RPCFTLog.WriteLogFile(index + " -> Lan 10 secs Timeout");
 					break;
 				}
 				Thread.Sleep(200);
@@ -147,20 +147,20 @@ namespace BranoVo
 			try
 			{
 				IPEndPoint iPEndPoint = new IPEndPoint(IPAddress.Parse(IP), port);
-				FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> LAN Socket, IP : " + IP + ", Port : " + port);
+				RPCFTLog.WriteLogFile(index + " -> LAN Socket, IP : " + IP + ", Port : " + port);
 				LanSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.IP);
 				if (LanSocket != null)
 				{
 					LanSocket.NoDelay = false;
-					FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> Before Lan Socket Connection");
+					RPCFTLog.WriteLogFile(index + " -> Before Lan Socket Connection");
 					LanSocket.Connect(iPEndPoint);
-					FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> After Lan Socket Connection, Is Lan Connected : " + LanSocket.Connected);
+					RPCFTLog.WriteLogFile(index + " -> After Lan Socket Connection, Is Lan Connected : " + LanSocket.Connected);
 					IsLanConnSuccess = true;
 				}
 			}
 			catch (Exception ex)
 			{
-				FileBrowser.cs.RPCFTLog.WriteLogFile("E @ LanConnectionToViewer : " + ex.ToString());
+				RPCFTLog.WriteLogFile("E @ LanConnectionToViewer : " + ex.ToString());
 			}
 		}
 
@@ -169,7 +169,7 @@ namespace BranoVo
 			try
 			{
 				Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.IP);
-				FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> Accept Lan Connection From Viewer with port : " + port);
+				RPCFTLog.WriteLogFile(index + " -> Accept Lan Connection From Viewer with port : " + port);
 				if (socket != null)
 				{
 					IPEndPoint localEP = new IPEndPoint(IPAddress.Any, port);
@@ -177,13 +177,13 @@ namespace BranoVo
 					socket.Listen(10);
 					LanSocket = socket.Accept();
 					LanSocket.NoDelay = false;
-					FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> Lan Connection Status : " + LanSocket.Connected);
+					RPCFTLog.WriteLogFile(index + " -> Lan Connection Status : " + LanSocket.Connected);
 					IsLanConnSuccess = true;
 				}
 			}
 			catch (Exception ex)
 			{
-				FileBrowser.cs.RPCFTLog.WriteLogFile("E @ AcceptLanConnectionFromViewer : " + ex.ToString());
+				RPCFTLog.WriteLogFile("E @ AcceptLanConnectionFromViewer : " + ex.ToString());
 			}
 		}
 
@@ -193,7 +193,7 @@ namespace BranoVo
 			{
 				if (LanSocket != null && LanSocket.Connected)
 				{
-					FileBrowser.cs.RPCFTLog.WriteLogFile(index + " ->  Lan Socket Connection established");
+					RPCFTLog.WriteLogFile(index + " ->  Lan Socket Connection established");
 					SocketCommunication.GetInstance.SetSocketObject(LanSocket, index);
 					if (ReceveLanThread != null && ReceveLanThread.IsAlive)
 					{
@@ -211,7 +211,7 @@ namespace BranoVo
 			}
 			catch (Exception ex)
 			{
-				FileBrowser.cs.RPCFTLog.WriteLogFile("E @ UpdateElementsPostLanConnection : " + ex.ToString());
+				RPCFTLog.WriteLogFile("E @ UpdateElementsPostLanConnection : " + ex.ToString());
 			}
 		}
 
@@ -250,7 +250,7 @@ namespace BranoVo
 			}
 			catch (Exception ex)
 			{
-				FileBrowser.cs.RPCFTLog.WriteLogFile("E @ InitializeUDPSocket : " + ex.ToString());
+				RPCFTLog.WriteLogFile("E @ InitializeUDPSocket : " + ex.ToString());
 			}
 		}
 
@@ -276,7 +276,7 @@ namespace BranoVo
 			}
 			catch (Exception ex)
 			{
-				FileBrowser.cs.RPCFTLog.WriteLogFile("E @ LaunchUDPConnection : " + ex.ToString());
+				RPCFTLog.WriteLogFile("E @ LaunchUDPConnection : " + ex.ToString());
 			}
 		}
 
@@ -291,20 +291,20 @@ namespace BranoVo
 				{
 					if (udpsocket.IsConnectionFailed)
 					{
-						FileBrowser.cs.RPCFTLog.WriteLogFile("Udp Connect Failed, con : " + index);
+						RPCFTLog.WriteLogFile("Udp Connect Failed, con : " + index);
 						break;
 					}
 					Thread.Sleep(100);
 					num++;
 					if (num == 650)
 					{
-						FileBrowser.cs.RPCFTLog.WriteLogFile("Udp Connect TimeOut, con : " + index);
+						RPCFTLog.WriteLogFile("Udp Connect TimeOut, con : " + index);
 						break;
 					}
 				}
 				if (udpsocket.IsConnected)
 				{
-					FileBrowser.cs.RPCFTLog.WriteLogFile("UDP Connection Success : " + index);
+					RPCFTLog.WriteLogFile("UDP Connection Success : " + index);
 					App.IsUdpConnectionDic[index] = true;
 					SocketCommunication.GetInstance.SetSocketObject(udpsocket, index);
 					if (ReceiveUdpThread != null && ReceiveUdpThread.IsAlive)
@@ -325,12 +325,12 @@ namespace BranoVo
 				}
 				else
 				{
-					FileBrowser.cs.RPCFTLog.WriteLogFile("UDP Connection Failed");
+					RPCFTLog.WriteLogFile("UDP Connection Failed");
 				}
 			}
 			catch (Exception ex)
 			{
-				FileBrowser.cs.RPCFTLog.WriteLogFile("E @ WaitForUdpConnection : " + ex.ToString());
+				RPCFTLog.WriteLogFile("E @ WaitForUdpConnection : " + ex.ToString());
 			}
 		}
 
@@ -342,7 +342,7 @@ namespace BranoVo
 			}
 			catch (Exception ex)
 			{
-				FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> E @ StopUdpConnection : " + ex.ToString());
+				RPCFTLog.WriteLogFile(index + " -> E @ StopUdpConnection : " + ex.ToString());
 			}
 		}
 
@@ -350,7 +350,7 @@ namespace BranoVo
 		{
 			try
 			{
-				FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> Starting WebSocket Connection.");
+				RPCFTLog.WriteLogFile(index + " -> Starting WebSocket Connection.");
 				IsWSConnSuccess = false;
 				string text = string.Empty;
 				bool isheldesk = false;
@@ -365,7 +365,7 @@ namespace BranoVo
 				{
 					loggedUrl = text.Substring(0, tokenPos) + "&token=***";
 				}
-				FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> wss url :[" + loggedUrl + "]");
+				RPCFTLog.WriteLogFile(index + " -> wss url :[" + loggedUrl + "]");
 				string userName = string.Empty;
 				string password = string.Empty;
 				string host = string.Empty;
@@ -389,18 +389,18 @@ namespace BranoVo
 				{
 					webSockClient = new JALVERANinjaWebSocketClient(text, host, userName, password, index);
 				}
-				FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> Waiting for WebSocket Connection.");
+				RPCFTLog.WriteLogFile(index + " -> Waiting for WebSocket Connection.");
 				int num = 0;
 				while (!webSockClient.isConnected)
 				{
 					num++;
 					if (num % 10 == 1)
 					{
-						FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> WSFailed");
+						RPCFTLog.WriteLogFile(index + " -> WSFailed");
 					}
 					if (num == 100)
 					{
-						FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> WebSock 20 secs Timeout");
+						RPCFTLog.WriteLogFile(index + " -> WebSock 20 secs Timeout");
 						break;
 					}
 					Thread.Sleep(200);
@@ -408,12 +408,12 @@ namespace BranoVo
 				if (webSockClient.isConnected)
 				{
 					IsWSConnSuccess = true;
-					FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> WebSocket Connection Success.");
+					RPCFTLog.WriteLogFile(index + " -> WebSocket Connection Success.");
 					SocketCommunication.GetInstance.SetSocketObject(webSockClient, index);
 					webSockClient.onDisconnected += webSockClient_onDisconnected;
 					return;
 				}
-				FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> WebSocket Connection Failed After 10 secs Wait");
+				RPCFTLog.WriteLogFile(index + " -> WebSocket Connection Failed After 10 secs Wait");
 				try
 				{
 					if (webSockClient != null)
@@ -427,7 +427,7 @@ namespace BranoVo
 			}
 			catch (Exception ex2)
 			{
-				FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> E @ initializeClientSocketForWebSocket : " + ex2.ToString());
+				RPCFTLog.WriteLogFile(index + " -> E @ initializeClientSocketForWebSocket : " + ex2.ToString());
 			}
 		}
 
@@ -467,11 +467,11 @@ namespace BranoVo
 			webSockClient.onDisconnected -= webSockClient_onDisconnected;
 			if (webSockClient != null)
 			{
-				FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> WebSock Disconnected on viewer end");
+				RPCFTLog.WriteLogFile(index + " -> WebSock Disconnected on viewer end");
 				try
 				{
 					bool value = MInstance.PingHost(App.bestProxy);
-					FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> Ping to Proxy : " + App.bestProxy + " is " + value);
+					RPCFTLog.WriteLogFile(index + " -> Ping to Proxy : " + App.bestProxy + " is " + value);
 				}
 				catch (Exception)
 				{
@@ -483,7 +483,7 @@ namespace BranoVo
 				}
 				catch (Exception ex)
 				{
-					FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> webSockClient_onDisconnected : Exception :" + ex?.ToString());
+					RPCFTLog.WriteLogFile(index + " -> webSockClient_onDisconnected : Exception :" + ex?.ToString());
 				}
 			}
 		}
@@ -504,13 +504,13 @@ namespace BranoVo
 					}
 					if (webSockClient.isConnected)
 					{
-						FileBrowser.cs.RPCFTLog.WriteLogFile(index + "-> Websock : Ready to receive data in Second Connection.");
+						RPCFTLog.WriteLogFile(index + "-> Websock : Ready to receive data in Second Connection.");
 						string text = string.Empty;
 						text = webSockClient.RecieveDataAsString(0);
-						FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> string data : " + text);
+						RPCFTLog.WriteLogFile(index + " -> string data : " + text);
 						if (text == 45.ToString())
 						{
-							FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> Stop H2V file transfer received.");
+							RPCFTLog.WriteLogFile(index + " -> Stop H2V file transfer received.");
 							App.stopFTDic[index] = true;
 							if (MInstance.VersionCheckForDualEngineSupport())
 							{
@@ -530,19 +530,19 @@ namespace BranoVo
 					}
 					else
 					{
-						FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> websock not connected.");
+						RPCFTLog.WriteLogFile(index + " -> websock not connected.");
 						Thread.Sleep(1000);
 					}
 				}
 			}
 			catch (ThreadAbortException)
 			{
-				FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> Second connection was forcefully closed");
+				RPCFTLog.WriteLogFile(index + " -> Second connection was forcefully closed");
 			}
 			catch (Exception ex)
 			{
-				FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> Exception in ReceiveDataForSecondConn " + ex.ToString());
-				FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> Second Conn Closed.");
+				RPCFTLog.WriteLogFile(index + " -> Exception in ReceiveDataForSecondConn " + ex.ToString());
+				RPCFTLog.WriteLogFile(index + " -> Second Conn Closed.");
 			}
 		}
 
@@ -556,7 +556,7 @@ namespace BranoVo
 			}
 			catch (Exception ex)
 			{
-				FileBrowser.cs.RPCFTLog.WriteLogFile("E @ HostMainClass : " + ex.ToString());
+				RPCFTLog.WriteLogFile("E @ HostMainClass : " + ex.ToString());
 			}
 		}
 
@@ -564,7 +564,7 @@ namespace BranoVo
 		{
 			try
 			{
-				FileBrowser.cs.RPCFTLog.WriteLogFile("StartConnection -> " + index);
+				RPCFTLog.WriteLogFile("StartConnection -> " + index);
 				if (App.connType == 1)
 				{
 					InitializeMultipleLanConnection(FreePort);
@@ -608,7 +608,7 @@ namespace BranoVo
 								{
 									webSockClient.CloseConnection();
 								}
-								FileBrowser.cs.RPCFTLog.WriteLogFile("WEBSOCK: Socket not connected...in Reconnection");
+								RPCFTLog.WriteLogFile("WEBSOCK: Socket not connected...in Reconnection");
 							}
 						}
 					}
@@ -636,7 +636,7 @@ namespace BranoVo
 			}
 			catch (Exception ex)
 			{
-				FileBrowser.cs.RPCFTLog.WriteLogFile("E @ StartConnection : " + ex.ToString());
+				RPCFTLog.WriteLogFile("E @ StartConnection : " + ex.ToString());
 			}
 		}
 
@@ -646,13 +646,13 @@ namespace BranoVo
 			switch (contype)
 			{
 			case FTConnectionType.Tcp:
-				FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> WEBSOCK : Receive Data : Start");
+				RPCFTLog.WriteLogFile(index + " -> WEBSOCK : Receive Data : Start");
 				break;
 			case FTConnectionType.Lan:
-				FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> LANSOCK : Receive Data : Start");
+				RPCFTLog.WriteLogFile(index + " -> LANSOCK : Receive Data : Start");
 				break;
 			case FTConnectionType.Udp:
-				FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> UDPSOCK : Receive Data : Start");
+				RPCFTLog.WriteLogFile(index + " -> UDPSOCK : Receive Data : Start");
 				isUDP = true;
 				break;
 			}
@@ -684,14 +684,14 @@ namespace BranoVo
 						{
 							App.ResetV2HStopVariables(index + 1);
 						}
-						MInstance.UpdateStopOrClose(BranoVo.Properties.strings.String_StopFileTransfer);
+						MInstance.UpdateStopOrClose(strings.String_StopFileTransfer);
 						MInstance.ReceiveFilePathFromViewer(index, isUDP);
 						break;
 					case 17:
 						MInstance.RestoreItem(isFile: false, index, isUDP);
 						break;
 					case 35:
-						MInstance.UpdateStopOrClose(BranoVo.Properties.strings.String_StopFileTransfer);
+						MInstance.UpdateStopOrClose(strings.String_StopFileTransfer);
 						MInstance.RestoreItem(isFile: true, index, isUDP);
 						break;
 					case 21:
@@ -700,18 +700,18 @@ namespace BranoVo
 						{
 							App.ResetH2VStopVariables(index + 1);
 						}
-						MInstance.UpdateStopOrClose(BranoVo.Properties.strings.String_StopFileTransfer);
+						MInstance.UpdateStopOrClose(strings.String_StopFileTransfer);
 						MInstance.InitiateBackupFromHost(index, isUDP);
 						break;
 					case 41:
 						MInstance.SendV2HCompleteACK(index, isUDP);
 						break;
 					case 42:
-						MInstance.UpdateStopOrClose(BranoVo.Properties.strings.String_StopFileTransfer);
+						MInstance.UpdateStopOrClose(strings.String_StopFileTransfer);
 						MInstance.StartH2VBackup(index, isUDP);
 						break;
 					case 43:
-						MInstance.UpdateStopOrClose(BranoVo.Properties.strings.String_StopFileTransfer);
+						MInstance.UpdateStopOrClose(strings.String_StopFileTransfer);
 						MInstance.InitiateResumeBackupH2V(index, isUDP);
 						break;
 					case 52:
@@ -720,7 +720,7 @@ namespace BranoVo
 					case 53:
 						if (App.TestingLogEnable)
 						{
-							FileBrowser.cs.RPCFTLog.WriteLogFile("end of a loop - added for cross platform");
+							RPCFTLog.WriteLogFile("end of a loop - added for cross platform");
 						}
 						break;
 					case 172:
@@ -745,24 +745,24 @@ namespace BranoVo
 						MInstance.GetLisitingPathAndSendJsonDataToViewer(index, isUDP);
 						break;
 					default:
-						FileBrowser.cs.RPCFTLog.WriteLogFile("Unknown message type in con -> " + contype + " -> " + index + " : " + msg[0]);
+						RPCFTLog.WriteLogFile("Unknown message type in con -> " + contype + " -> " + index + " : " + msg[0]);
 						break;
 					}
 				}
 			}
 			catch (ThreadAbortException ex6)
 			{
-				FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> ThreadAbortException @ ReceiveDataFromViewer : " + ex6.ToString());
+				RPCFTLog.WriteLogFile(index + " -> ThreadAbortException @ ReceiveDataFromViewer : " + ex6.ToString());
 			}
 			catch (SocketException ex7)
 			{
 				ClosetheSocket(contype);
-				FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> socket exception @ ReceiveDataFromViewer : " + ex7.ToString());
+				RPCFTLog.WriteLogFile(index + " -> socket exception @ ReceiveDataFromViewer : " + ex7.ToString());
 			}
 			catch (Exception ex8)
 			{
 				ClosetheSocket(contype);
-				FileBrowser.cs.RPCFTLog.WriteLogFile(index + " -> " + contype.ToString() + " EXCEPTION : ReceiveDataFromViewer :" + ex8.ToString());
+				RPCFTLog.WriteLogFile(index + " -> " + contype.ToString() + " EXCEPTION : ReceiveDataFromViewer :" + ex8.ToString());
 			}
 		}
 
@@ -773,13 +773,13 @@ namespace BranoVo
 				switch (contype)
 				{
 				case FTConnectionType.Tcp:
-					FileBrowser.cs.RPCFTLog.WriteLogFileWSstring("websock " + index + " msg : " + msgType[0]);
+					RPCFTLog.WriteLogFileWSstring("websock " + index + " msg : " + msgType[0]);
 					break;
 				case FTConnectionType.Lan:
-					FileBrowser.cs.RPCFTLog.WriteLogFileWSstring("lansock " + index + " msg : " + msgType[0]);
+					RPCFTLog.WriteLogFileWSstring("lansock " + index + " msg : " + msgType[0]);
 					break;
 				case FTConnectionType.Udp:
-					FileBrowser.cs.RPCFTLog.WriteLogFileWSstring("udpsock " + index + " msg : " + msgType[0]);
+					RPCFTLog.WriteLogFileWSstring("udpsock " + index + " msg : " + msgType[0]);
 					break;
 				}
 			}
@@ -792,13 +792,13 @@ namespace BranoVo
 				switch (contype)
 				{
 				case FTConnectionType.Tcp:
-					FileBrowser.cs.RPCFTLog.WriteLogFileWSstring(index + " -> WEBSOCK: Ready to Receive Data");
+					RPCFTLog.WriteLogFileWSstring(index + " -> WEBSOCK: Ready to Receive Data");
 					break;
 				case FTConnectionType.Lan:
-					FileBrowser.cs.RPCFTLog.WriteLogFileWSstring(index + " -> LANSOCK : Ready to Receive Data");
+					RPCFTLog.WriteLogFileWSstring(index + " -> LANSOCK : Ready to Receive Data");
 					break;
 				case FTConnectionType.Udp:
-					FileBrowser.cs.RPCFTLog.WriteLogFileWSstring(index + " -> UDPSOCK : Ready to Receive Data");
+					RPCFTLog.WriteLogFileWSstring(index + " -> UDPSOCK : Ready to Receive Data");
 					break;
 				}
 			}
