@@ -508,7 +508,7 @@ namespace BranoVo
 						string text = string.Empty;
 						text = webSockClient.RecieveDataAsString(0);
 						RPCFTLog.WriteLogFile(index + " -> string data : " + text);
-						if (text == 45.ToString())
+						if (text == JALVERAConstants.JALVERA_HFT_CMD_H2VSTOP.ToString())
 						{
 							RPCFTLog.WriteLogFile(index + " -> Stop H2V file transfer received.");
 							App.stopFTDic[index] = true;
@@ -671,14 +671,14 @@ namespace BranoVo
 					PrintLogAfterMessage(contype, msg);
 					switch (msg[0])
 					{
-					case 68:
+					case JALVERAConstants.JALVERA_HFT_CMD_ACKFORONECHUNK:
 						break;
-					case 171:
+					case JALVERAConstants.JALVERA_FT_CMD_DUMMYFOR_SESSIONALIVE:
 						break;
-					case 1:
+					case JALVERAConstants.JALVERA_FT_CMD_CREATE_NEW_FOLDER:
 						MInstance.CreateNewRemoteFolder(index, isUDP);
 						break;
-					case 16:
+					case JALVERAConstants.JALVERA_FT_CMD_BACKUP:
 						App.ResetV2HStopVariables(index);
 						if (MInstance.VersionCheckForDualEngineSupport())
 						{
@@ -687,14 +687,14 @@ namespace BranoVo
 						MInstance.UpdateStopOrClose(strings.String_StopFileTransfer);
 						MInstance.ReceiveFilePathFromViewer(index, isUDP);
 						break;
-					case 17:
+					case JALVERAConstants.JALVERA_FT_CMD_FULL_BACKUP:
 						MInstance.RestoreItem(isFile: false, index, isUDP);
 						break;
-					case 35:
+					case JALVERAConstants.JALVERA_FT_CMD_RESUMEBACKUP:
 						MInstance.UpdateStopOrClose(strings.String_StopFileTransfer);
 						MInstance.RestoreItem(isFile: true, index, isUDP);
 						break;
-					case 21:
+					case JALVERAConstants.JALVERA_HFT_CMD_BACKUP:
 						App.ResetH2VStopVariables(index);
 						if (MInstance.VersionCheckForDualEngineSupport())
 						{
@@ -703,18 +703,18 @@ namespace BranoVo
 						MInstance.UpdateStopOrClose(strings.String_StopFileTransfer);
 						MInstance.InitiateBackupFromHost(index, isUDP);
 						break;
-					case 41:
+					case JALVERAConstants.JALVERA_FT_CMD_FULL_BACKUP_COMPLETE:
 						MInstance.SendV2HCompleteACK(index, isUDP);
 						break;
-					case 42:
+					case JALVERAConstants.JALVERA_HFT_CMD_H2VBACKUP:
 						MInstance.UpdateStopOrClose(strings.String_StopFileTransfer);
 						MInstance.StartH2VBackup(index, isUDP);
 						break;
-					case 43:
+					case JALVERAConstants.JALVERA_HFT_CMD_H2VRESUMEBACKUP:
 						MInstance.UpdateStopOrClose(strings.String_StopFileTransfer);
 						MInstance.InitiateResumeBackupH2V(index, isUDP);
 						break;
-					case 52:
+					case JALVERAConstants.JALVERA_HFT_CMD_FT_END:
 						MInstance.SendH2VCompleteACK(index, isUDP);
 						break;
 					case 53:
@@ -723,25 +723,25 @@ namespace BranoVo
 							RPCFTLog.WriteLogFile("end of a loop - added for cross platform");
 						}
 						break;
-					case 172:
+					case JALVERAConstants.JALVERA_FT_CMD_ACK_SESSIONALIVE:
 						MInstance.SendAliveACK(index, isUDP);
 						break;
-					case 238:
+					case JALVERAConstants.JALVERA_FT_CMD_JSONLIST:
 						MInstance.SendFoldersFilesToViewer(index, isUDP);
 						break;
-					case 73:
+					case JALVERAConstants.JALVERA_FT_CMD_LocalSpeed:
 						MInstance.CalculateInternetSpeed(index, isUDP);
 						break;
-					case 76:
+					case JALVERAConstants.JALVERA_FT_CMD_FILEACCESSCLOUDUPLOADDETAILS:
 						MInstance.SendUPLOADJsonDataToViewer(index, isUDP);
 						break;
-					case 78:
+					case JALVERAConstants.JALVERA_FT_CMD_FILEACCESSSEARCHDETAILS:
 						MInstance.SendSearchJsonDataToViewer(index, isUDP);
 						break;
-					case 80:
+					case JALVERAConstants.JALVERA_FT_CMD_FILEACCESSZIPFOLDERDETAILS:
 						MInstance.GetZipFolderDetails(index, isUDP);
 						break;
-					case 83:
+					case JALVERAConstants.JALVERA_FT_CMD_FILEACCESSLISTDETAILS:
 						MInstance.GetLisitingPathAndSendJsonDataToViewer(index, isUDP);
 						break;
 					default:
