@@ -54,20 +54,20 @@ namespace BranoVo
 			CloseLanSocketIfRunning();
 			if (MInstance.lanConnectionType == LanConnectionType.client)
 			{
-				int num = 0;
+				int port = 0;
 				if (FreePort > 0)
 				{
-					num = FreePort;
+					port = FreePort;
 				}
 				else if (App.connType == 1)
 				{
-					num = App.port + 22 + index;
+					port = App.port + 22 + index;
 				}
 				else if (App.connType == 3)
 				{
-					num = App.port + 10 + index;
+					port = App.port + 10 + index;
 				}
-				InitializeClientSocketForLanSocket(App.IP, num);
+				InitializeClientSocketForLanSocket(App.IP, port);
 			}
 			else if (MInstance.lanConnectionType == LanConnectionType.dynamicclient)
 			{
@@ -125,15 +125,15 @@ namespace BranoVo
 
 		private void WaitForLanConnection()
 		{
-			int num = 0;
+			int waitCount = 0;
 			while (!IsLanConnSuccess)
 			{
-				num++;
-				if (num % 10 == 1)
+				waitCount++;
+				if (waitCount % 10 == 1)
 				{
 					RPCFTLog.WriteLogFile(index + " -> LanFailed");
 				}
-				if (num == 50)
+				if (waitCount == 50)
 				{
 					RPCFTLog.WriteLogFile(index + " -> Lan 10 secs Timeout");
 					break;
@@ -146,14 +146,14 @@ namespace BranoVo
 		{
 			try
 			{
-				IPEndPoint iPEndPoint = new IPEndPoint(IPAddress.Parse(IP), port);
+				IPEndPoint viewerEndPoint = new IPEndPoint(IPAddress.Parse(IP), port);
 				RPCFTLog.WriteLogFile(index + " -> LAN Socket, IP : " + IP + ", Port : " + port);
 				LanSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.IP);
 				if (LanSocket != null)
 				{
 					LanSocket.NoDelay = false;
 					RPCFTLog.WriteLogFile(index + " -> Before Lan Socket Connection");
-					LanSocket.Connect(iPEndPoint);
+					LanSocket.Connect(viewerEndPoint);
 					RPCFTLog.WriteLogFile(index + " -> After Lan Socket Connection, Is Lan Connected : " + LanSocket.Connected);
 					IsLanConnSuccess = true;
 				}
@@ -286,7 +286,7 @@ namespace BranoVo
 			{
 				Thread.Sleep(1000);
 				udpsocket.ConnectToViewerUDP();
-				int num = 0;
+				int waitCount = 0;
 				while (!udpsocket.IsConnected)
 				{
 					if (udpsocket.IsConnectionFailed)
@@ -295,8 +295,8 @@ namespace BranoVo
 						break;
 					}
 					Thread.Sleep(100);
-					num++;
-					if (num == 650)
+					waitCount++;
+					if (waitCount == 650)
 					{
 						RPCFTLog.WriteLogFile("Udp Connect TimeOut, con : " + index);
 						break;
@@ -352,18 +352,17 @@ namespace BranoVo
 			{
 				RPCFTLog.WriteLogFile(index + " -> Starting WebSocket Connection.");
 				IsWSConnSuccess = false;
-				string text = string.Empty;
 				bool isheldesk = false;
 				if (App.Productname == "Helpdesk")
 				{
 					isheldesk = true;
 				}
-				text = GetHostWebsocketUrl(isheldesk, App.proxyTopic, index, vproxy);
-				string loggedUrl = text;
-				int tokenPos = text.IndexOf("&token=", StringComparison.Ordinal);
+				string url = GetHostWebsocketUrl(isheldesk, App.proxyTopic, index, vproxy);
+				string loggedUrl = url;
+				int tokenPos = url.IndexOf("&token=", StringComparison.Ordinal);
 				if (tokenPos >= 0)
 				{
-					loggedUrl = text.Substring(0, tokenPos) + "&token=***";
+					loggedUrl = url.Substring(0, tokenPos) + "&token=***";
 				}
 				RPCFTLog.WriteLogFile(index + " -> wss url :[" + loggedUrl + "]");
 				string userName = string.Empty;
@@ -383,22 +382,22 @@ namespace BranoVo
 				}
 				if (webSockClient == null)
 				{
-					webSockClient = new JALVERANinjaWebSocketClient(text, host, userName, password, index);
+					webSockClient = new JALVERANinjaWebSocketClient(url, host, userName, password, index);
 				}
 				else if (!webSockClient.isConnected)
 				{
-					webSockClient = new JALVERANinjaWebSocketClient(text, host, userName, password, index);
+					webSockClient = new JALVERANinjaWebSocketClient(url, host, userName, password, index);
 				}
 				RPCFTLog.WriteLogFile(index + " -> Waiting for WebSocket Connection.");
-				int num = 0;
+				int waitCount = 0;
 				while (!webSockClient.isConnected)
 				{
-					num++;
-					if (num % 10 == 1)
+					waitCount++;
+					if (waitCount % 10 == 1)
 					{
 						RPCFTLog.WriteLogFile(index + " -> WSFailed");
 					}
-					if (num == 100)
+					if (waitCount == 100)
 					{
 						RPCFTLog.WriteLogFile(index + " -> WebSock 20 secs Timeout");
 						break;
@@ -425,41 +424,40 @@ namespace BranoVo
 				{
 				}
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
-				RPCFTLog.WriteLogFile(index + " -> E @ initializeClientSocketForWebSocket : " + ex2.ToString());
+				RPCFTLog.WriteLogFile(index + " -> E @ initializeClientSocketForWebSocket : " + ex.ToString());
 			}
 		}
 
 		private string GetHostWebsocketUrl(bool isheldesk, string susername, int conindex, string vproxy)
 		{
-			string text = string.Empty;
-			string empty = string.Empty;
-			string value2 = string.Empty;
+			string helpdesk = string.Empty;
+			string connectionId = string.Empty;
 			if (isheldesk)
 			{
-				text = "&helpdesk=yes";
+				helpdesk = "&helpdesk=yes";
 			}
-			string value3 = "username=" + susername;
+			string userName = "username=" + susername;
 			if (App.bIsFileAccess)
 			{
-				empty = "_ftfa";
+				connectionId = "_ftfa";
 			}
 			else if (MInstance.VersionCheckForMultipleFTConnectionIDChange())
 			{
-				empty = "_mft";
+				connectionId = "_mft";
 			}
 			else
 			{
-				empty = "_ft";
+				connectionId = "_ft";
 			}
-			empty += conindex;
-			value2 = "&ping=yes";
-			string value4 = "&action=start_host_machine";
-			string value5 = "&machine_id=" + Uri.EscapeDataString(App.connFromMacIdOrHostdesc);
-			string value6 = "&auth=true";
-			string value7 = "&token=" + App.token;
-			return $"wss://" + vproxy + "/proxy/connect?" + value3 + value4 + value5 + empty + value2 + value6 + text + value7;
+			connectionId += conindex;
+			string ping = "&ping=yes";
+			string action = "&action=start_host_machine";
+			string machineId = "&machine_id=" + Uri.EscapeDataString(App.connFromMacIdOrHostdesc);
+			string auth = "&auth=true";
+			string token = "&token=" + App.token;
+			return "wss://" + vproxy + "/proxy/connect?" + userName + action + machineId + connectionId + ping + auth + helpdesk + token;
 		}
 
 		private void webSockClient_onDisconnected(object sender, EventArgs e)
@@ -470,8 +468,8 @@ namespace BranoVo
 				RPCFTLog.WriteLogFile(index + " -> WebSock Disconnected on viewer end");
 				try
 				{
-					bool value = MInstance.PingHost(App.bestProxy);
-					RPCFTLog.WriteLogFile(index + " -> Ping to Proxy : " + App.bestProxy + " is " + value);
+					bool bProxyReachable = MInstance.PingHost(App.bestProxy);
+					RPCFTLog.WriteLogFile(index + " -> Ping to Proxy : " + App.bestProxy + " is " + bProxyReachable);
 				}
 				catch (Exception)
 				{
@@ -505,10 +503,9 @@ namespace BranoVo
 					if (webSockClient.isConnected)
 					{
 						RPCFTLog.WriteLogFile(index + "-> Websock : Ready to receive data in Second Connection.");
-						string text = string.Empty;
-						text = webSockClient.RecieveDataAsString(0);
-						RPCFTLog.WriteLogFile(index + " -> string data : " + text);
-						if (text == JALVERAConstants.JALVERA_HFT_CMD_H2VSTOP.ToString())
+						string message = webSockClient.RecieveDataAsString(0);
+						RPCFTLog.WriteLogFile(index + " -> string data : " + message);
+						if (message == JALVERAConstants.JALVERA_HFT_CMD_H2VSTOP.ToString())
 						{
 							RPCFTLog.WriteLogFile(index + " -> Stop H2V file transfer received.");
 							App.stopFTDic[index] = true;
@@ -525,7 +522,7 @@ namespace BranoVo
 						}
 						else
 						{
-							MInstance.ReceiveWebSocketText(text, index, webSockClient);
+							MInstance.ReceiveWebSocketText(message, index, webSockClient);
 						}
 					}
 					else
@@ -750,19 +747,19 @@ namespace BranoVo
 					}
 				}
 			}
-			catch (ThreadAbortException ex6)
+			catch (ThreadAbortException ex)
 			{
-				RPCFTLog.WriteLogFile(index + " -> ThreadAbortException @ ReceiveDataFromViewer : " + ex6.ToString());
+				RPCFTLog.WriteLogFile(index + " -> ThreadAbortException @ ReceiveDataFromViewer : " + ex.ToString());
 			}
-			catch (SocketException ex7)
+			catch (SocketException ex)
 			{
 				ClosetheSocket(contype);
-				RPCFTLog.WriteLogFile(index + " -> socket exception @ ReceiveDataFromViewer : " + ex7.ToString());
+				RPCFTLog.WriteLogFile(index + " -> socket exception @ ReceiveDataFromViewer : " + ex.ToString());
 			}
-			catch (Exception ex8)
+			catch (Exception ex)
 			{
 				ClosetheSocket(contype);
-				RPCFTLog.WriteLogFile(index + " -> " + contype.ToString() + " EXCEPTION : ReceiveDataFromViewer :" + ex8.ToString());
+				RPCFTLog.WriteLogFile(index + " -> " + contype.ToString() + " EXCEPTION : ReceiveDataFromViewer :" + ex.ToString());
 			}
 		}
 
