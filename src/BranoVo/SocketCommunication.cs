@@ -45,12 +45,6 @@ namespace BranoVo
         }
 
         public event EventHandler onDisconnected;
-        private enum SslProtocolsHack
-        {
-            Tls = 192,
-            Tls11 = 768,
-            Tls12 = 3072
-        }
         public static bool ValidateServerCertificate(
             object sender,
             System.Security.Cryptography.X509Certificates.X509Certificate certificate,
@@ -80,7 +74,7 @@ namespace BranoVo
                 index = con;
                 if (!App.bUseOldWebsocket)
                 {
-                    System.Net.ServicePointManager.SecurityProtocol = (System.Net.SecurityProtocolType)SslProtocolsHack.Tls12;
+                    System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
                     if (!App.bByPassCertificateValidation)
                     {
                         System.Net.ServicePointManager.ServerCertificateValidationCallback

@@ -27,7 +27,6 @@ namespace WebSocketClient
 
         public JALVERAWebSocketClient(string url, string urlProxy, string usernameProxy, string passwordProxy, int con = 0)
         {
-            SslProtocols sslProtocolHack = SslProtocols.Tls12;
             if (BranoVo.App.bByPassCertificateValidation == false)
                 ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(ValidateServerCertificate);
             else
@@ -43,7 +42,7 @@ namespace WebSocketClient
                     ws.OnMessage += ws_OnMessage;
                     ws.OnError += ws_OnError;
                     ws.OnClose += ws_OnClose;
-                    ws.SslConfiguration.EnabledSslProtocols = sslProtocolHack;
+                    ws.SslConfiguration.EnabledSslProtocols = SslProtocols.Tls12;
                     ws.SslConfiguration.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(ValidateServerCertificate);
 
                     _binaryMessageQueue = new ConcurrentQueue<byte[]>();

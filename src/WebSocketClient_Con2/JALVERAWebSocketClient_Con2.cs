@@ -24,7 +24,6 @@ namespace WebSocketClient_Con2
 
         public JALVERAWebSocketClient_Con2(string url, string urlProxy, string usernameProxy, string passwordProxy)
         {
-            var sslProtocol = SslProtocols.Tls12;
             if (!BranoVo.App.bByPassCertificateValidation)
             {
                 ServicePointManager.ServerCertificateValidationCallback = ValidateServerCertificate2;
@@ -46,7 +45,7 @@ namespace WebSocketClient_Con2
                     ws2.OnMessage += new EventHandler<MessageEventArgs>(ws_OnMessage_Con2);
                     ws2.OnError += new EventHandler<WebSocketSharp.ErrorEventArgs>(ws_OnError_Con2);
                     ws2.OnClose += new EventHandler<CloseEventArgs>(ws_OnClose_Con2);
-                    ws2.SslConfiguration.EnabledSslProtocols = sslProtocol;
+                    ws2.SslConfiguration.EnabledSslProtocols = SslProtocols.Tls12;
                     ws2.SslConfiguration.ServerCertificateValidationCallback = ValidateServerCertificate2;
                     this._binaryMessageQueue2 = new ConcurrentQueue<byte[]>();
                     this._textMessageQueue2 = new ConcurrentQueue<String>();
