@@ -306,7 +306,7 @@ namespace BranoVo
 					var task = System.Threading.Tasks.Task.Run(() => p2p_read_msg(p2pSessionHandle, data));
 					if (task.Wait(TimeSpan.FromSeconds(60)))
 					{
-						retRead = (msg_return)task.Result;
+						retRead = task.Result;
 					}
 					else
 					{

@@ -133,7 +133,7 @@ namespace BranoVo
                                     sfileinfoitem.m_FullPath = strFirstIem;
                                     sfileinfoitem.lsize = "0";
 
-                                    Int64 ftc_dwhighdatetime_ = (int)(m_lpFindFileData.ftLastWriteTime.dwHighDateTime);
+                                    Int64 ftc_dwhighdatetime_ = m_lpFindFileData.ftLastWriteTime.dwHighDateTime;
                                     ftc_dwhighdatetime_ = ftc_dwhighdatetime_ << 32;
                                     if (VersionOsType == 6)
                                     {
@@ -156,14 +156,14 @@ namespace BranoVo
                                 sfileinfoitem.m_name = m_lpFindFileData.cFileName;
                                 sfileinfoitem.m_FullPath = strFirstIem;
 
-                                Int64 nsize_ = (uint)m_lpFindFileData.nFileSizeLow;
+                                Int64 nsize_ = m_lpFindFileData.nFileSizeLow;
                                 if (m_lpFindFileData.nFileSizeLow < 0)
                                     nsize_ = nsize_ + 0x100000000L;
                                 if (m_lpFindFileData.nFileSizeHigh > 0)
                                     nsize_ = nsize_ + m_lpFindFileData.nFileSizeHigh * 0x100000000L;
                                 sfileinfoitem.lsize = nsize_.ToString();
 
-                                Int64 ftc_dwhighdatetime = (int)(m_lpFindFileData.ftLastWriteTime.dwHighDateTime);
+                                Int64 ftc_dwhighdatetime = m_lpFindFileData.ftLastWriteTime.dwHighDateTime;
                                 ftc_dwhighdatetime = ftc_dwhighdatetime << 32;
                                 if (VersionOsType == 6)
                                 {
@@ -248,7 +248,7 @@ namespace BranoVo
                                     sfileinfoitem.m_FullPath = strNextItem;
                                     sfileinfoitem.lsize = "0";
 
-                                    Int64 ftc_dwhighdatetime_ = (int)(m_lpFindFileData.ftLastWriteTime.dwHighDateTime);
+                                    Int64 ftc_dwhighdatetime_ = m_lpFindFileData.ftLastWriteTime.dwHighDateTime;
                                     ftc_dwhighdatetime_ = ftc_dwhighdatetime_ << 32;
                                     if (VersionOsType == 6)
                                     {
@@ -272,14 +272,14 @@ namespace BranoVo
                             sfileinfoitem.m_name = m_lpFindFileData.cFileName;
                             sfileinfoitem.m_FullPath = strNextItem;
 
-                            Int64 nsize_ = (uint)m_lpFindFileData.nFileSizeLow;
+                            Int64 nsize_ = m_lpFindFileData.nFileSizeLow;
                             if (m_lpFindFileData.nFileSizeLow < 0)
                                 nsize_ = nsize_ + 0x100000000L;
                             if (m_lpFindFileData.nFileSizeHigh > 0)
                                 nsize_ = nsize_ + m_lpFindFileData.nFileSizeHigh * 0x100000000L;
                             sfileinfoitem.lsize = nsize_.ToString();
 
-                            Int64 ftc_dwhighdatetime = (int)(m_lpFindFileData.ftLastWriteTime.dwHighDateTime);
+                            Int64 ftc_dwhighdatetime = m_lpFindFileData.ftLastWriteTime.dwHighDateTime;
                             ftc_dwhighdatetime = ftc_dwhighdatetime << 32;
                             if (VersionOsType == 6)
                             {

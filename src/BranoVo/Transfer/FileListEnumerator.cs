@@ -29,7 +29,7 @@ class CFileListEnumerator
         Int64 lFileSize = 0;
         if (FindFileData.nFileSizeHigh == 0)
         {
-            lFileSize = (Int64)(FindFileData.nFileSizeLow);
+            lFileSize = FindFileData.nFileSizeLow;
         }
         else
         {
@@ -56,7 +56,7 @@ class CFileListEnumerator
 
     private Int64 GetFileSize(string strFilePath)
     {
-        Int64 llFileSize = (Int64)0;
+        Int64 llFileSize = 0;
         string resultPath;
         if (LongFilePathHandler.PathFileStatus(strFilePath, out resultPath) == PathStatus.FileExists)
         {
@@ -354,7 +354,7 @@ class CFileListEnumerator
         lFileCount = 0;
         lSetSize = 0;
 
-        Int64 lFileSize = (Int64)0;
+        Int64 lFileSize = 0;
 
         //Get the first set of items
         while (nRetItem < nSetMaxSize && m_filelst.get(ref strItem) == 1)
@@ -389,7 +389,7 @@ class CFileListEnumerator
                 }
             }
         }
-        lFileCount = (Int64)nRetItem;
+        lFileCount = nRetItem;
         return nRetItem;
     }
 }
