@@ -27,7 +27,7 @@ namespace BranoVo
 
         private void Init(int versionostype)
         {
-            m_hFindFile = new IntPtr(-1);
+            m_hFindFile = new IntPtr(Win32API.INVALID_HANDLE_VALUE);
             m_lpFindFileData = new Win32.WIN32_FIND_DATA();
             m_strParentPath = "";
             m_bNextItem = false;
@@ -104,7 +104,7 @@ namespace BranoVo
 
                 m_hFindFile = Win32.FindFirstFile(finalnormalizedPath, ref m_lpFindFileData);
 
-                IntPtr hObject = new IntPtr(-1);
+                IntPtr hObject = new IntPtr(Win32API.INVALID_HANDLE_VALUE);
                 if (m_hFindFile != hObject)
                 {
                     bool bVal = false;
@@ -180,7 +180,7 @@ namespace BranoVo
             sfileinfoitem = new TransferFileDetails();
             if (m_bNextItem)
             {
-                IntPtr hObject = new IntPtr(-1);
+                IntPtr hObject = new IntPtr(Win32API.INVALID_HANDLE_VALUE);
                 if (m_hFindFile != hObject)
                 {
                     bool bVal = false;
@@ -337,7 +337,7 @@ namespace BranoVo
                 var high = (long)Win32FileItem.ftLastWriteTime.dwHighDateTime << 32;
 
                 sFileItem.lmd = DateTime.FromFileTime(high + (uint)Win32FileItem.ftLastWriteTime.dwLowDateTime).ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
-                sFileItem.type = 0;
+                sFileItem.type = JALVERAConstants.FILE;
             }
             catch (Exception ex)
             {
@@ -361,12 +361,12 @@ namespace BranoVo
                 sFileItem.filepath = FolderPath;
                 sFileItem.size = 0L;
                 sFileItem.lmd = "0";
-                sFileItem.type = 1;
+                sFileItem.type = JALVERAConstants.FOLDER;
                 
                 if(LongFilePathHandler.GetLongFolderAttributes(FolderPath, out uint attributes, out string err))
                 {
                     sFileItem.isHidden = (attributes & (uint)FileAttributes.Hidden) != 0;
-                    sFileItem.isReadonly = (attributes & 1) != 0;
+                    sFileItem.isReadonly = (attributes & (uint)FileAttributes.ReadOnly) != 0;
                 }
             }
             catch (Exception ex)
@@ -389,7 +389,7 @@ namespace BranoVo
                     sFileItem.filepath = FilePath;
                     sFileItem.size = extendedFileInfo.Size;
                     sFileItem.lmd = extendedFileInfo.LastWriteTime.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
-                    sFileItem.type = 0;
+                    sFileItem.type = JALVERAConstants.FILE;
                 }
                 else
                 {
@@ -459,7 +459,7 @@ namespace BranoVo
 
         private void GetFilesAndFolderEnum(string folderPath, ref List<TransferFileDetails> FileDetails)
         {
-            IntPtr INVALID_HANDLE_VALUE = new IntPtr(-1);
+            IntPtr INVALID_HANDLE_VALUE = new IntPtr(Win32API.INVALID_HANDLE_VALUE);
             WIN32_FIND_DATAW findData;
 
             IntPtr findHandle = INVALID_HANDLE_VALUE;
@@ -492,7 +492,7 @@ namespace BranoVo
                                 properties.filepath = fullpath;
                                 properties.size = 0;
                                 properties.lmd = "0";
-                                properties.type = 1;
+                                properties.type = JALVERAConstants.FOLDER;
 
                                 FileDetails.Add(properties);
                             }
@@ -516,7 +516,7 @@ namespace BranoVo
 
                                 properties.lmd = DateTime.FromFileTime(high + (uint)findData.ftLastWriteTime.dwLowDateTime).ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
 
-                                properties.type = 0;
+                                properties.type = JALVERAConstants.FILE;
 
                                 FileDetails.Add(properties);
                             }

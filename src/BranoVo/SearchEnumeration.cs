@@ -128,7 +128,7 @@ namespace BranoVo
                                 if (m_lpFindFileData.cFileName.ToLower().Contains(searchparttern))
                                 {
                                     isFile = true;
-                                    sfileinfoitem.nType = 1;
+                                    sfileinfoitem.nType = JALVERAConstants.FOLDER;
                                     sfileinfoitem.m_name = m_lpFindFileData.cFileName;
                                     sfileinfoitem.m_FullPath = strFirstIem;
                                     sfileinfoitem.lsize = "0";
@@ -152,7 +152,7 @@ namespace BranoVo
                             else if (m_lpFindFileData.cFileName.ToLower().Contains(searchparttern)) // for files
                             {
                                 isFile = true;
-                                sfileinfoitem.nType = 0;
+                                sfileinfoitem.nType = JALVERAConstants.FILE;
                                 sfileinfoitem.m_name = m_lpFindFileData.cFileName;
                                 sfileinfoitem.m_FullPath = strFirstIem;
 
@@ -243,7 +243,7 @@ namespace BranoVo
                                 if (m_lpFindFileData.cFileName.ToLower().Contains(ssearch))
                                 {
                                     isFile = true;
-                                    sfileinfoitem.nType = 1;
+                                    sfileinfoitem.nType = JALVERAConstants.FOLDER;
                                     sfileinfoitem.m_name = m_lpFindFileData.cFileName;
                                     sfileinfoitem.m_FullPath = strNextItem;
                                     sfileinfoitem.lsize = "0";
@@ -268,7 +268,7 @@ namespace BranoVo
                         else if (m_lpFindFileData.cFileName.ToLower().Contains(ssearch)) // for files
                         {
                             isFile = true;
-                            sfileinfoitem.nType = 0;
+                            sfileinfoitem.nType = JALVERAConstants.FILE;
                             sfileinfoitem.m_name = m_lpFindFileData.cFileName;
                             sfileinfoitem.m_FullPath = strNextItem;
 
@@ -347,7 +347,7 @@ namespace BranoVo
                         if (directoryInfo.Name.ToLower().Contains(searchparttern))
                         {
                             var objNxtItem = new HostFileDetails();
-                            objNxtItem.nType = 1; //directory
+                            objNxtItem.nType = JALVERAConstants.FOLDER; //directory
                             objNxtItem.m_name = directoryInfo.Name;
                             objNxtItem.lsize = "0";
                             objNxtItem.m_FullPath = strNextItem;
@@ -379,7 +379,7 @@ namespace BranoVo
                         if (finfo.FileName.ToLower().Contains(searchparttern))
                         {
                             var objNxtItem = new HostFileDetails();
-                            objNxtItem.nType = 0; //Files
+                            objNxtItem.nType = JALVERAConstants.FILE; //Files
                             objNxtItem.m_name = finfo.FileName;
                             objNxtItem.lsize = finfo.Size.ToString();
                             objNxtItem.m_FullPath = strNextItem;

@@ -129,7 +129,7 @@ namespace BranoVo
 					TransferFileDetails data = new TransferFileDetails();
 					data.filepath = singlepath;
 					data.type = path.type;
-					if (path.type == 1)
+					if (path.type == JALVERAConstants.FOLDER)
 					{
 						data.size = 0;
 						data.lmd = "0";
@@ -200,7 +200,7 @@ namespace BranoVo
 			string path = item.filepath;
 			bool IsdirectorReturnType = false;
 
-			if (item.type == 1)
+			if (item.type == JALVERAConstants.FOLDER)
 			{
 				IsdirectorReturnType = true;
 			}

@@ -12,12 +12,12 @@ class CFileListEnumerator
     private bool m_bNextItem;
     private CArchiveList m_filelst;
     CArchiveList m_folder_queue;
-    private IntPtr m_hFindFile = new System.IntPtr(-1);
+    private IntPtr m_hFindFile = new IntPtr(Win32API.INVALID_HANDLE_VALUE);
     private DirEnumerator.WIN32_FIND_DATA m_lpFindFileData = new DirEnumerator.WIN32_FIND_DATA();
 
     private void Init()
     {
-        m_hFindFile = new System.IntPtr(-1);
+        m_hFindFile = new IntPtr(Win32API.INVALID_HANDLE_VALUE);
         m_lpFindFileData = new DirEnumerator.WIN32_FIND_DATA();
         m_strParentPath = String.Empty;
         m_bNextItem = false;
@@ -60,11 +60,11 @@ class CFileListEnumerator
         string resultPath;
         if (LongFilePathHandler.PathFileStatus(strFilePath, out resultPath) == PathStatus.FileExists)
         {
-            System.IntPtr hSearch = new System.IntPtr(-1);
+            IntPtr hSearch = new IntPtr(Win32API.INVALID_HANDLE_VALUE);
             DirEnumerator.WIN32_FIND_DATA FileData = new DirEnumerator.WIN32_FIND_DATA();
 
             hSearch = DirEnumerator.FindFirstFile(CommonEnum.GetInstance.NormalizeFilePath(strFilePath), ref FileData);
-            System.IntPtr INVALID_HANDLE_VALUE = new System.IntPtr(-1);
+            IntPtr INVALID_HANDLE_VALUE = new IntPtr(Win32API.INVALID_HANDLE_VALUE);
             if (hSearch != INVALID_HANDLE_VALUE)
             {
                 llFileSize = this.Calculate_FileSize(ref FileData);
@@ -125,7 +125,7 @@ class CFileListEnumerator
             var normalizeStr = CommonEnum.GetInstance.NormalizeFilePath(strParentPath);
             //Find the first file
             m_hFindFile = DirEnumerator.FindFirstFile(normalizeStr, ref m_lpFindFileData);
-            System.IntPtr INVALID_HANDLE_VALUE = new System.IntPtr(-1);
+            IntPtr INVALID_HANDLE_VALUE = new IntPtr(Win32API.INVALID_HANDLE_VALUE);
             if (m_hFindFile != INVALID_HANDLE_VALUE)
             {
                 bool bFirstItemFind = false;
@@ -175,7 +175,7 @@ class CFileListEnumerator
         strNextItem = String.Empty;
         if (m_bNextItem)
         {
-            System.IntPtr INVALID_HANDLE_VALUE = new System.IntPtr(-1);
+            IntPtr INVALID_HANDLE_VALUE = new IntPtr(Win32API.INVALID_HANDLE_VALUE);
             if (m_hFindFile != INVALID_HANDLE_VALUE)
             {
                 bool bNextItemFind = false;
@@ -262,7 +262,7 @@ class CFileListEnumerator
             //Find the first file
             string normalizeString = CommonEnum.GetInstance.NormalizeFilePath(strParentPath);
             m_hFindFile = DirEnumerator.FindFirstFile(normalizeString, ref m_lpFindFileData);
-            System.IntPtr INVALID_HANDLE_VALUE = new System.IntPtr(-1);
+            IntPtr INVALID_HANDLE_VALUE = new IntPtr(Win32API.INVALID_HANDLE_VALUE);
             if (m_hFindFile != INVALID_HANDLE_VALUE)
             {
                 bool bFirstItemFind = false;
@@ -313,7 +313,7 @@ class CFileListEnumerator
         lFileSize = 0;
         if (m_bNextItem)
         {
-            System.IntPtr INVALID_HANDLE_VALUE = new System.IntPtr(-1);
+            IntPtr INVALID_HANDLE_VALUE = new IntPtr(Win32API.INVALID_HANDLE_VALUE);
             if (m_hFindFile != INVALID_HANDLE_VALUE)
             {
                 bool bNextItemFind = false;
