@@ -1101,7 +1101,7 @@ namespace BranoVo
         //ED-2159
         private string GetLogFileName(string Filename, string[] cmdArgs)
         {
-            string logfilename = ProductInfo.PrefixForGlobalEvents + "FTHostlogfile"; ;
+            string logfilename = ProductInfo.PrefixForGlobalEvents + "FTHostlogfile";
 
             try
             {

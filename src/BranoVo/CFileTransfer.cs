@@ -76,8 +76,7 @@ namespace BranoVo
 				}
 				else // its a folder
 				{
-					string encode = string.Empty;
-					encode = fileSource;
+					string encode = fileSource;
 					if (!fileSource.EndsWith("\\"))
 					{
 						encode += "\\";

@@ -98,10 +98,9 @@ namespace WebSocketClient_Con2
             {
                 isConnected2 = false;
                 String strReason = "";
-                String reason = e.Reason;
-                if (reason != null)
+                if (e.Reason != null)
                 {
-                    strReason = reason.ToString();
+                    strReason = e.Reason.ToString();
                 }
                 RPCFTLog.WriteLogFile("ws_OnClose_Con2 code : " + e.Code.ToString() + ", Reason : " + strReason);
             }
@@ -117,10 +116,9 @@ namespace WebSocketClient_Con2
             {
                 isConnected2 = false;
                 String strMsg = "";
-                Exception exception = e.Exception;
-                if (exception != null)
+                if (e.Exception != null)
                 {
-                    strMsg = exception.ToString();
+                    strMsg = e.Exception.ToString();
                 }
                 RPCFTLog.WriteLogFile("on error msg 2 : " + e.Message + ", error : " + strMsg);
             }
