@@ -124,28 +124,31 @@ namespace BranoVo
 
                             if (LongFilePathHandler.PathFileStatus(strFirstIem, out sErrMessage) == PathStatus.DirectoryExists)
                             {
-                                m_folder_queue.add(strFirstIem);
-                                if (m_lpFindFileData.cFileName.ToLower().Contains(searchparttern))
+                                if (!ExcludeFolders.Contains(strFirstIem))
                                 {
-                                    isFile = true;
-                                    sfileinfoitem.nType = JALVERAConstants.FOLDER;
-                                    sfileinfoitem.m_name = m_lpFindFileData.cFileName;
-                                    sfileinfoitem.m_FullPath = strFirstIem;
-                                    sfileinfoitem.lsize = "0";
+                                    m_folder_queue.add(strFirstIem);
+                                    if (m_lpFindFileData.cFileName.ToLower().Contains(searchparttern))
+                                    {
+                                        isFile = true;
+                                        sfileinfoitem.nType = JALVERAConstants.FOLDER;
+                                        sfileinfoitem.m_name = m_lpFindFileData.cFileName;
+                                        sfileinfoitem.m_FullPath = strFirstIem;
+                                        sfileinfoitem.lsize = "0";
 
-                                    Int64 ftc_dwhighdatetime_ = m_lpFindFileData.ftLastWriteTime.dwHighDateTime;
-                                    ftc_dwhighdatetime_ = ftc_dwhighdatetime_ << 32;
-                                    if (VersionOsType == 6)
-                                    {
-                                        sfileinfoitem.m_lmd = (DateTime.FromFileTime(ftc_dwhighdatetime_ + (uint)m_lpFindFileData.ftLastWriteTime.dwLowDateTime).ToString("dd/MM/yy HH:mm:ss tt", CultureInfo.InvariantCulture));
-                                    }
-                                    else if (VersionOsType == 7)
-                                    {
-                                        sfileinfoitem.m_lmd = (DateTime.FromFileTime(ftc_dwhighdatetime_ + (uint)m_lpFindFileData.ftLastWriteTime.dwLowDateTime).ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture));
-                                    }
-                                    else
-                                    {
-                                        sfileinfoitem.m_lmd = (DateTime.FromFileTime(ftc_dwhighdatetime_ + (uint)m_lpFindFileData.ftLastWriteTime.dwLowDateTime).ToString());
+                                        Int64 ftc_dwhighdatetime_ = m_lpFindFileData.ftLastWriteTime.dwHighDateTime;
+                                        ftc_dwhighdatetime_ = ftc_dwhighdatetime_ << 32;
+                                        if (VersionOsType == 6)
+                                        {
+                                            sfileinfoitem.m_lmd = (DateTime.FromFileTime(ftc_dwhighdatetime_ + (uint)m_lpFindFileData.ftLastWriteTime.dwLowDateTime).ToString("dd/MM/yy HH:mm:ss tt", CultureInfo.InvariantCulture));
+                                        }
+                                        else if (VersionOsType == 7)
+                                        {
+                                            sfileinfoitem.m_lmd = (DateTime.FromFileTime(ftc_dwhighdatetime_ + (uint)m_lpFindFileData.ftLastWriteTime.dwLowDateTime).ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture));
+                                        }
+                                        else
+                                        {
+                                            sfileinfoitem.m_lmd = (DateTime.FromFileTime(ftc_dwhighdatetime_ + (uint)m_lpFindFileData.ftLastWriteTime.dwLowDateTime).ToString());
+                                        }
                                     }
                                 }
                             }
