@@ -83,7 +83,7 @@ namespace BranoVo
                 {
                     json = UnZipByteArrayToString(compressedByteData.ToArray());
                 }
-                bResult = true;
+                bResult = json != null;
 
             }
 
@@ -205,6 +205,7 @@ namespace BranoVo
             catch(Exception ex)
             {
                 RPCFTLog.WriteLogFile("E @ UnZipByteArrayToString : " + ex.ToString());
+                strRetVal = null;
             }
             
 
