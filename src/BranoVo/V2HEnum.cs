@@ -41,9 +41,10 @@ namespace BranoVo
 						{
 							fileInfo = JsonConvert.DeserializeObject<V2HEnumItemsInfoWithStatus>(receivedString);
 						}
-						catch (Exception)
+						catch (Exception ex)
 						{
-
+							RPCFTLog.WriteLogFile(con.ToString() + " -> E @ ReceiveEnumeratedItemJsonListFromViewer : " + ex.ToString());
+							return false;
 						} 
 						if (fileInfo != null)
 						{
@@ -141,7 +142,7 @@ namespace BranoVo
 						if (!Transfer.LongFilePathHandler.GetLongFilePathItemDetails(Lpath, out fileInfo, out FileinfoError))
 						{
 							RPCFTLog.WriteLogFile("E @ GetV2HTransferList " + FileinfoError);
-							break;
+							continue;
 						}
 						data.size = fileInfo.Size;
 						data.lmd = fileInfo.LastWriteTime.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
@@ -255,7 +256,7 @@ namespace BranoVo
 
 		public void AddFilesInFolder(string folderPath)
 		{
-			fileFolderList.RemoveAll(x => x.filepath.StartsWith(folderPath));
+			fileFolderList.RemoveAll(x => x.filepath.StartsWith(folderPath.TrimEnd('\\') + "\\"));
 		}
 
 		public void CheckFilesInFolder(string folderPath)
