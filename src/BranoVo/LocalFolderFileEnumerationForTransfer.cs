@@ -64,6 +64,9 @@ namespace BranoVo
 
             if (m_folder_queue != null)
                 m_folder_queue.clear_list();
+
+            if (m_hFindFile != new IntPtr(Win32API.INVALID_HANDLE_VALUE))
+                Win32.FindClose(m_hFindFile);
         }
 
         //CArchiveList* arcLst is a list of folders and files to transfer from host to view
@@ -132,6 +135,10 @@ namespace BranoVo
                         }
                         else
                         {
+                            if (Win32.FindClose(m_hFindFile))
+                            {
+                                m_hFindFile = hObject;
+                            }
                             return 0;
                         }
 
@@ -205,6 +212,10 @@ namespace BranoVo
                         }
                         else
                         {
+                            if (Win32.FindClose(m_hFindFile))
+                            {
+                                m_hFindFile = hObject;
+                            }
                             return 0;
                         }
                     }
@@ -263,7 +274,10 @@ namespace BranoVo
                     {
                         //Handle long file path items
                         fileinfoitem = GetFileItemDetailsFileInfo(folderName);
-                        arrOutput.Add(fileinfoitem);
+                        if (!string.IsNullOrEmpty(fileinfoitem.filepath))
+                        {
+                            arrOutput.Add(fileinfoitem);
+                        }
                     }
                 }
                 else
@@ -410,6 +424,7 @@ namespace BranoVo
 
             string folderName = string.Empty;
             TransferFileDetails fileinfoitem = new TransferFileDetails();
+            i = 0;
 
             while (m_filelst.get(ref folderName) == 1)
             {
@@ -428,8 +443,11 @@ namespace BranoVo
                     else
                     {
                         fileinfoitem = GetFileItemDetailsFileInfo(folderName);
-                        arrOutput.Add(fileinfoitem);
-                        i++;
+                        if (!string.IsNullOrEmpty(fileinfoitem.filepath))
+                        {
+                            arrOutput.Add(fileinfoitem);
+                            i++;
+                        }
                     }
                 }
                 else
@@ -471,9 +489,9 @@ namespace BranoVo
                 {
                     do
                     {
-                        i = i + 1;
                         if (findData.cFileName != "." && findData.cFileName != "..")
                         {
+                            i = i + 1;
                             string fullpath = folderPath + (folderPath.EndsWith(@"\") ? "" : @"\") + findData.cFileName;
 
                             Debug.WriteLine("GetFilesAndFolderEnums() >>Folder Path: " + fullpath);
