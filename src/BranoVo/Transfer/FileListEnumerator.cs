@@ -94,6 +94,9 @@ class CFileListEnumerator
 
         if (m_folder_queue != null)
             m_folder_queue.clear_list();
+
+        if (m_hFindFile != new IntPtr(Win32API.INVALID_HANDLE_VALUE))
+            DirEnumerator.FindClose(m_hFindFile);
     }
 
     //Enumerator interface methods
@@ -124,6 +127,8 @@ class CFileListEnumerator
             strParentPath += "*.*";
             var normalizeStr = CommonEnum.GetInstance.NormalizeFilePath(strParentPath);
             //Find the first file
+            if (m_hFindFile != new IntPtr(Win32API.INVALID_HANDLE_VALUE))
+                DirEnumerator.FindClose(m_hFindFile);
             m_hFindFile = DirEnumerator.FindFirstFile(normalizeStr, ref m_lpFindFileData);
             IntPtr INVALID_HANDLE_VALUE = new IntPtr(Win32API.INVALID_HANDLE_VALUE);
             if (m_hFindFile != INVALID_HANDLE_VALUE)
@@ -261,6 +266,8 @@ class CFileListEnumerator
             strParentPath += "*.*";
             //Find the first file
             string normalizeString = CommonEnum.GetInstance.NormalizeFilePath(strParentPath);
+            if (m_hFindFile != new IntPtr(Win32API.INVALID_HANDLE_VALUE))
+                DirEnumerator.FindClose(m_hFindFile);
             m_hFindFile = DirEnumerator.FindFirstFile(normalizeString, ref m_lpFindFileData);
             IntPtr INVALID_HANDLE_VALUE = new IntPtr(Win32API.INVALID_HANDLE_VALUE);
             if (m_hFindFile != INVALID_HANDLE_VALUE)
