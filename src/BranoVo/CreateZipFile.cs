@@ -35,6 +35,7 @@ namespace BranoVo
                     zipfilefolderpath = GetZipFolderPath(ZipCreationFolderPath);
                     var zippath = zipfilefolderpath + ".zip";
                     RPCFTLog.WriteLogFile("Copy to Folder Start : " + zipfilefolderpath);
+                    bool bCopied = true;
                     zipfolderpath.ForEach(file =>
                     {
                         try
@@ -71,13 +72,14 @@ namespace BranoVo
                                 if (!LongFilePathHandler.CopyLongPathFile(file, destPath, false, out errMessage))
                                 {
                                     RPCFTLog.WriteLogFile("Failed to copy the file " + errMessage);
+                                    bCopied = false;
                                 }
                             }
                         }
-                        catch (Exception) { }
+                        catch (Exception) { bCopied = false; }
                     });
                     RPCFTLog.WriteLogFile("Create Zip Start : " + zippath);
-                    if (!string.IsNullOrEmpty(zipfilefolderpath))
+                    if (!string.IsNullOrEmpty(zipfilefolderpath) && bCopied)
                     {
                         ZipFile.CreateFromDirectory(zipfilefolderpath, zippath);
                         filepath = zippath;
@@ -129,6 +131,7 @@ namespace BranoVo
                     CreateDirAddAccessRule(ZipCreationFolderPath);
                     var zippath = GetZipPath(ZipCreationFolderPath);
                     RPCFTLog.WriteLogFile("Create Zip Start : " + zippath);
+                    bool bAdded = true;
                     using (var fileStream = System.IO.File.Open(zippath, System.IO.FileMode.Create))
                     {
                         using (var folder = new ZipArchive(fileStream, ZipArchiveMode.Create))
@@ -139,12 +142,12 @@ namespace BranoVo
                                 {
                                     folder.CreateEntryFromFile(file, System.IO.Path.GetFileName(file));
                                 }
-                                catch (Exception) { }
+                                catch (Exception) { bAdded = false; }
                             });
                         }
                     }
                     filepath = zippath;
-                    bCreated = true;
+                    bCreated = bAdded;
                     RPCFTLog.WriteLogFile("Create Zip End : " + zippath + ", bzipcreated : " + bCreated.ToString());
                 }
             }
@@ -272,6 +275,7 @@ namespace BranoVo
         {
             if (!disposedValue)
             {
+                proc.Dispose();
                 disposedValue = true;
             }
         }
