@@ -636,7 +636,7 @@ namespace BranoVo.Transfer
                         creationDisposition = 4; // OPEN_ALWAYS
                         break;
                     case FileMode.Truncate:
-                        creationDisposition = CREATE_ALWAYS;
+                        creationDisposition = 5; // TRUNCATE_EXISTING
                         break;
                     case FileMode.Append:
                         creationDisposition = APPEND;
@@ -679,9 +679,10 @@ namespace BranoVo.Transfer
                 }
 
                 // Create FileStream from handle
+                SafeFileHandle safeHandle = null;
                 try
                 {
-                    var safeHandle = new SafeFileHandle(handle, true);
+                    safeHandle = new SafeFileHandle(handle, true);
                     if (safeHandle.IsInvalid)
                     {
                         int error = Marshal.GetLastWin32Error();
@@ -697,19 +698,19 @@ namespace BranoVo.Transfer
                 catch (UnauthorizedAccessException)
                 {
                     errorMessage = "Access denied";
-                    CloseHandle(handle);
+                    safeHandle.Dispose();
                     return false;
                 }
                 catch (IOException)
                 {
                     errorMessage = "IO error";
-                    CloseHandle(handle);
+                    safeHandle.Dispose();
                     return false;
                 }
                 catch (Exception ex)
                 {
                     errorMessage = $"Failed to create FileStream: {ex}";
-                    CloseHandle(handle);
+                    safeHandle.Dispose();
                     return false;
                 }
             }
