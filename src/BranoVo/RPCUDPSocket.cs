@@ -92,11 +92,12 @@ namespace BranoVo
 			bishost = isudphost;
 			RPCFTLog.WriteLogFileWSstring(con.ToString() + ", bishost : " + bishost.ToString());
 			string pairInfoStr = string.Empty;
+			GCHandle bytesHandle = new GCHandle();
 			try
 			{
 				byte[] stun = Encoding.ASCII.GetBytes(stun_url);
 
-				GCHandle bytesHandle = GCHandle.Alloc(stun, GCHandleType.Pinned);	// We need the pointer of data, So we pin it
+				bytesHandle = GCHandle.Alloc(stun, GCHandleType.Pinned);	// We need the pointer of data, So we pin it
 				GoString go_stun = new GoString();
 				go_stun.p = (char*)bytesHandle.AddrOfPinnedObject();	// Data pointer of stunstrings char array
 				go_stun.n = stun.Length;								// length of array
@@ -117,12 +118,15 @@ namespace BranoVo
 				IntPtr ptr = (IntPtr)p2p_pair_info(p2pHandle).r0;
 
 				pairInfoStr = Marshal.PtrToStringAnsi(ptr);
-
-				bytesHandle.Free();	// free memory
 			}
 			catch(Exception ex)
 			{
 				RPCFTLog.WriteLogFile("E @ GetUDPPairInfo : " + ex.ToString());
+			}
+			finally
+			{
+				if (bytesHandle.IsAllocated)
+					bytesHandle.Free();	// free memory
 			}
 			this.localpairinfo = pairInfoStr;
 			return pairInfoStr;
@@ -144,11 +148,12 @@ namespace BranoVo
 
 		public unsafe void ConnectP2P()
 		{
+			GCHandle bytesHandle = new GCHandle();
 			try
 			{
 				byte[] pairInfo = Encoding.ASCII.GetBytes(remotepairinfo);				
 				
-				GCHandle bytesHandle = GCHandle.Alloc(pairInfo, GCHandleType.Pinned);
+				bytesHandle = GCHandle.Alloc(pairInfo, GCHandleType.Pinned);
 				GoString go_pairInfo = new GoString();
 				go_pairInfo.p = (char*)bytesHandle.AddrOfPinnedObject();
 				go_pairInfo.n = pairInfo.Length;
@@ -157,11 +162,15 @@ namespace BranoVo
 				RPCFTLog.WriteLogFileWSstring(con.ToString() + ", P2P Connect End : " + pairHandle.ToString());
 				_p2ploopcallbacksuccess = false;
 				IsConnectionFailed = true;
-				bytesHandle.Free();
 			}
 			catch (Exception ex)
 			{
 				RPCFTLog.WriteLogFile(con.ToString() + ", E @ ConnectP2P : " + ex.ToString());
+			}
+			finally
+			{
+				if (bytesHandle.IsAllocated)
+					bytesHandle.Free();
 			}
 		}
 
@@ -184,6 +193,7 @@ namespace BranoVo
 					catch (Exception ex)
 					{
 						RPCFTLog.WriteLogFile(con.ToString() + ", E @ P2P S msg : " + ex.ToString());
+						return;
 					}
 
 					try
@@ -197,6 +207,7 @@ namespace BranoVo
 					catch (Exception ex)
 					{
 						RPCFTLog.WriteLogFile(con.ToString() + ", E @ P2P R msg : " + ex.ToString());
+						return;
 					}
 				}
 				else
@@ -212,6 +223,7 @@ namespace BranoVo
 					catch (Exception ex)
 					{
 						RPCFTLog.WriteLogFile(con.ToString() + ", E @ P2P R msg : " + ex.ToString());
+						return;
 					}
 
 					try
@@ -225,6 +237,7 @@ namespace BranoVo
 					catch (Exception ex)
 					{
 						RPCFTLog.WriteLogFile(con.ToString() + ", E @ P2P S msg : " + ex.ToString());
+						return;
 					}
 				}
 
@@ -268,12 +281,19 @@ namespace BranoVo
 		private unsafe void SendP2PData(byte[] dataarray, int datalen)
 		{
 			GCHandle bytesHandle = GCHandle.Alloc(dataarray, GCHandleType.Pinned);
-			GoSlice go_databytes = new GoSlice();
-			go_databytes.data = (void*)bytesHandle.AddrOfPinnedObject();
-			go_databytes.len = datalen;
-			go_databytes.cap = datalen;
-			long retSend = p2p_write_msg(p2pSessionHandle, go_databytes);
-			bytesHandle.Free();
+			long retSend;
+			try
+			{
+				GoSlice go_databytes = new GoSlice();
+				go_databytes.data = (void*)bytesHandle.AddrOfPinnedObject();
+				go_databytes.len = datalen;
+				go_databytes.cap = datalen;
+				retSend = p2p_write_msg(p2pSessionHandle, go_databytes);
+			}
+			finally
+			{
+				bytesHandle.Free();
+			}
 			if (retSend <= 0)
 			{
 				RPCFTLog.WriteLogFile(con.ToString() + ", handle : " + p2pSessionHandle.ToString() + ", Write : " + retSend.ToString());
@@ -293,49 +313,55 @@ namespace BranoVo
 			GCHandle bytesHandle = GCHandle.Alloc(resultbyte, GCHandleType.Pinned);
 			int nTotalSize = datalen;
 			int baseIndex = 0;
-			do
+			try
 			{
-				GoSlice data = new GoSlice();
-				data.data = (void*)bytesHandle.AddrOfPinnedObject();
-				data.len = nTotalSize;
-				data.cap = nTotalSize;
-
-				msg_return retRead = new msg_return();
-				if (nTimeout == 0)
+				do
 				{
-					var task = System.Threading.Tasks.Task.Run(() => p2p_read_msg(p2pSessionHandle, data));
-					if (task.Wait(TimeSpan.FromSeconds(60)))
+					GoSlice data = new GoSlice();
+					data.data = (void*)bytesHandle.AddrOfPinnedObject();
+					data.len = nTotalSize;
+					data.cap = nTotalSize;
+
+					msg_return retRead = new msg_return();
+					if (nTimeout == 0)
 					{
-						retRead = task.Result;
+						var task = System.Threading.Tasks.Task.Run(() => p2p_read_msg(p2pSessionHandle, data));
+						if (task.Wait(TimeSpan.FromSeconds(60)))
+						{
+							retRead = task.Result;
+						}
+						else
+						{
+							RPCFTLog.WriteLogFile(con.ToString() + ", handle : " + p2pSessionHandle.ToString() + ", 20 sec Timeout");
+							CloseConnection();
+							throw new Exception("P2P Recieve Failed - TimeOut");
+						}
+						task.Dispose();
 					}
 					else
 					{
-						RPCFTLog.WriteLogFile(con.ToString() + ", handle : " + p2pSessionHandle.ToString() + ", 20 sec Timeout");
-						CloseConnection();
-						throw new Exception("P2P Recieve Failed - TimeOut");
+						retRead = p2p_read_msg(p2pSessionHandle, data);
 					}
-					task.Dispose();
-				}
-				else
-				{
-					retRead = p2p_read_msg(p2pSessionHandle, data);
-				}
 
 				
-				int nRead = (int)retRead.n;
-				if (nRead <= 0)
-				{
-					RPCFTLog.WriteLogFile(con.ToString() + ", handle : " + p2pSessionHandle.ToString() + ", Read : " + nRead.ToString());
-					CloseConnection();
-					throw new Exception("P2P Recieve Failed");
+					int nRead = (int)retRead.n;
+					if (nRead <= 0)
+					{
+						RPCFTLog.WriteLogFile(con.ToString() + ", handle : " + p2pSessionHandle.ToString() + ", Read : " + nRead.ToString());
+						CloseConnection();
+						throw new Exception("P2P Recieve Failed");
+					}
+					nTotalSize -= nRead;
+					Array.Copy(resultbyte, 0, resultarray, baseIndex, nRead);
+					baseIndex += nRead;
+					Array.Clear(resultbyte, 0, resultbyte.Length);
 				}
-				nTotalSize -= nRead;
-				Array.Copy(resultbyte, 0, resultarray, baseIndex, nRead);
-				baseIndex += nRead;
-				Array.Clear(resultbyte, 0, resultbyte.Length);
+				while (nTotalSize > 0);
 			}
-			while (nTotalSize > 0);
-			bytesHandle.Free();
+			finally
+			{
+				bytesHandle.Free();
+			}
 		}
 
 		public void RecieveDataAsBinary(ref byte[] resultarray, int SizeToRecieve, int nTimeout = 0)
@@ -352,11 +378,16 @@ namespace BranoVo
 			RPCFTLog.WriteLogFileWSstring(con.ToString() + ", CloseConnection Event Triggered p2pSessionHandle : " + p2pSessionHandle.ToString());
 		}
 
+		private static readonly Random handleRandom = new Random();
+
 		private long GetCurrentHandle()
 		{
 			try
 			{
-				return new Random().Next(100000000, 999999999);
+				lock (handleRandom)
+				{
+					return handleRandom.Next(100000000, 999999999);
+				}
 			}
 			catch (Exception)
 			{
