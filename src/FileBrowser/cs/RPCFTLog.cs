@@ -2,6 +2,7 @@ using BranoVo;
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 
 
 namespace FileBrowser.cs
@@ -13,6 +14,8 @@ namespace FileBrowser.cs
         static int inumber = 0;
         private static object _iNumberObject = new object();
 
+        // One thread at a time: a second writer would find the log file open and lose its line.
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static void WriteLogFile(string logToBeWritten)
         {
             try
@@ -80,6 +83,7 @@ namespace FileBrowser.cs
             }
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static void WriteLogFileWSstring(string logToBeWritten)
         {
             try
@@ -179,6 +183,7 @@ namespace FileBrowser.cs
             return result;
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static void WriteLogFile_Debug(string logToBeWritten)
         {
             try
