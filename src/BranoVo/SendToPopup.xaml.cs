@@ -113,12 +113,14 @@ namespace BranoVo
        
         private void btnAllow_Click(object sender, RoutedEventArgs e)
         {
+            _timer.Stop();
             DialogResult = true;
             Close();
         }
 
         private void btnCancel_Click(object sender, RoutedEventArgs e)
         {
+            _timer.Stop();
             DialogResult = false;
             Close();
         }
@@ -178,6 +180,7 @@ namespace BranoVo
             {
                 if (isShowDialog)
                 {
+                    _timer.Stop();
                     DialogResult = false;
                 }
                 else
