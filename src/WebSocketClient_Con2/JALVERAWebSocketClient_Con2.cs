@@ -67,6 +67,7 @@ namespace WebSocketClient_Con2
             catch (Exception ex)
             {
                 RPCFTLog.WriteLogFile("JALVERAWebSocketClient_Con2() ex : " + ex.Message);
+                throw;
             }
         }
 
@@ -232,6 +233,10 @@ namespace WebSocketClient_Con2
             while (this._textMessageQueue2.Count <= 0)
             {
                 System.Threading.Thread.Sleep(100);
+                if (!isConnected2)
+                {
+                    throw new System.Net.Sockets.SocketException();
+                }
             }
             this._textMessageQueue2.TryDequeue(out ret);
             return ret;
