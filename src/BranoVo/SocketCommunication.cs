@@ -102,6 +102,7 @@ namespace BranoVo
                 {
                     RPCFTLog.WriteLogFile(index.ToString() + " -> E @ JALVERANinjaWebSocketClient");
                 }
+                throw;
             }
         }
         public async Task ConnectAsync(string url)

@@ -62,6 +62,7 @@ namespace WebSocketClient
             catch (Exception ex)
             {
                 RPCFTLog.WriteLogFile(index.ToString() + " -> JALVERAWebSocketClient() ex : " + ex.Message);
+                throw;
             }
         }
         public static bool ValidateServerCertificate(
