@@ -58,9 +58,10 @@ namespace BranoVo
                 request.ContentLength = postBytes.Length;
                 request.UserAgent = AGENT + this.Version;
 
-                Stream requestStream = request.GetRequestStream();
-                requestStream.Write(postBytes, 0, postBytes.Length);
-                requestStream.Close();
+                using (Stream requestStream = request.GetRequestStream())
+                {
+                    requestStream.Write(postBytes, 0, postBytes.Length);
+                }
 
                 using (HttpWebResponse webResponse = (HttpWebResponse)request.GetResponse())
                 {
@@ -93,6 +94,13 @@ namespace BranoVo
                     if (webex != null)
                     {
                         RPCFTLog.WriteLogFile("ExecutePostURL WebException : " + webex.ToString());
+
+                        if (webex.Response == null)
+                        {
+                            webAPIExecptionStatus = "NO INTERNET";
+                            webAPIExecptionError = webex.Message;
+                            return json;
+                        }
 
                         using (Stream stream1 = webex.Response.GetResponseStream())
                         {
