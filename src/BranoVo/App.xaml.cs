@@ -400,7 +400,7 @@ namespace BranoVo
             }
             catch (Exception ioe)
             {
-                RPCFTLog.WriteLogFile("Exception @ Application_DispatcherUnhandledException [" + ioe.InnerException.Message.ToString() + "]");
+                RPCFTLog.WriteLogFile("Exception @ Application_DispatcherUnhandledException [" + ioe.ToString() + "]");
             }
         }
 
@@ -1164,11 +1164,11 @@ namespace BranoVo
                     // Printer Changes 
                     if (tempConnType == "5")
                     {
-                        logfilename = ProductInfo.PrefixForGlobalEvents + "FTPrinterHostlogfile";
+                        logfilename = ProductInfo.PrefixForGlobalEvents + "FTPrinterHostWSlogfile";
                     }
                     else if (tempConnType == "9" || tempConnType == "10")
                     {
-                        logfilename = ProductInfo.PrefixForGlobalEvents + "CMDHostlogfile";
+                        logfilename = ProductInfo.PrefixForGlobalEvents + "CMDHostWSlogfile";
                     }
                 }
             }
