@@ -176,6 +176,7 @@ namespace BranoVo
 					socket.Bind(localEP);
 					socket.Listen(10);
 					LanSocket = socket.Accept();
+					socket.Close();
 					LanSocket.NoDelay = false;
 					RPCFTLog.WriteLogFile(index + " -> Lan Connection Status : " + LanSocket.Connected);
 					IsLanConnSuccess = true;
